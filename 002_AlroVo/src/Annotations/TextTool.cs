@@ -351,7 +351,7 @@ namespace AlroVo.Annotations
             // point spans 150 px.
             RectangleF boxClient = new RectangleF(topLeftClient.X, topLeftClient.Y,
                 (float)(measured.Width * ppp), (float)(measured.Height * ppp));
-            // A box that would run past the page edge is cut to the crop box.
+            // A box that would run past the page edge is moved back inside the crop box (cut to it only when larger).
             PdfRectangle rectangle = PdfGeometry.ClampToCrop(transform.ToUser(boxClient), viewer.GetPageInfo(editPage).CropBox);
 
             string name;

@@ -1,4 +1,3 @@
-using Bullzip.PdfWriter;
 using AlroVo.Models;
 using AlroVo.Properties;
 using Newtonsoft.Json;
@@ -16,7 +15,7 @@ namespace AlroVo.Helpers
 {
     class UpdateHelper
     {
-        private const string UPDATE_URL = "https://update.vendor.example/";
+        private static string UPDATE_URL { get { return Settings.Default.UpdateUrl; } }
 
         internal sealed class UpdateCheckData
         {

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Text;
 using System.Management;
-using AlroVo.Translation;
 
 namespace AlroVo.Helpers
 {

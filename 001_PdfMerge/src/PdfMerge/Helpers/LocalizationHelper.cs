@@ -4,9 +4,9 @@ using System.Drawing.Drawing2D;
 using System.Globalization;
 using System.Threading;
 using System.Windows.Forms;
-using PdfMerge.Properties;
+using AlroVo.Properties;
 
-namespace PdfMerge.Helpers
+namespace AlroVo.Helpers
 {
     /// <summary>
     /// Static lookup of translated interface texts, first by language code, then by text key.
@@ -210,6 +210,22 @@ namespace PdfMerge.Helpers
             catch { }
 
             return fallback;
+        }
+
+        /// <summary>
+        /// GetString with the text as its own key and fallback.
+        /// </summary>
+        public static string TranslateText(string text)
+        {
+            return GetString(text, text);
+        }
+
+        /// <summary>
+        /// The format is looked up like TranslateText, then filled in with args.
+        /// </summary>
+        public static string TranslateFormat(string format, params object[] args)
+        {
+            return string.Format(GetString(format, format), args);
         }
 
         /// <summary>

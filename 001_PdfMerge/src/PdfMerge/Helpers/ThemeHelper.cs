@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using DevExpress.LookAndFeel;
 using DevExpress.Skins;
 using Microsoft.Win32;
+using Properties = AlroVo.Properties;
 
 namespace PdfMerge.Helpers
 {

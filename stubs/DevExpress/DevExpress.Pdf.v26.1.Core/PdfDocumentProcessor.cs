@@ -1,0 +1,91 @@
+// Stand-in for DevExpress: loads a PDF into a PdfDocument and saves it, handing the PDF work on to
+// PDFsharp (see PdfDocumentWriter for what a save writes).
+using System;
+using System.IO;
+
+namespace DevExpress.Pdf
+{
+    public class PdfDocumentProcessor : IDisposable
+    {
+        PdfDocument document;
+        PdfDocumentFacade facade;
+
+        public PdfDocument Document
+        {
+            get { return document; }
+        }
+
+        /// <summary>The annotation facade over Document, the same object until another document is loaded.</summary>
+        public PdfDocumentFacade DocumentFacade
+        {
+            get { return document == null ? null : facade ?? (facade = new PdfDocumentFacade(document)); }
+        }
+
+        public void LoadDocument(string path)
+        {
+            Open(File.ReadAllBytes(path));
+        }
+
+        /// <summary>Reads the whole document from the stream, so the stream may be closed right after.</summary>
+        public void LoadDocument(Stream stream, bool detachStreamAfterLoadComplete)
+        {
+            using (MemoryStream copy = new MemoryStream())
+            {
+                stream.CopyTo(copy);
+                Open(copy.ToArray());
+            }
+        }
+
+        internal void LoadDocument(string path, string password)
+        {
+            Open(File.ReadAllBytes(path), password);
+        }
+
+        public void SaveDocument(string path)
+        {
+            SaveDocument(path, new PdfSaveOptions());
+        }
+
+        public void SaveDocument(string path, PdfSaveOptions options)
+        {
+            byte[] data = Write(options);
+            File.WriteAllBytes(path, data);
+        }
+
+        public void SaveDocument(Stream stream)
+        {
+            SaveDocument(stream, new PdfSaveOptions());
+        }
+
+        internal void SaveDocument(Stream stream, PdfSaveOptions options)
+        {
+            byte[] data = Write(options);
+            stream.Write(data, 0, data.Length);
+        }
+
+        public void CloseDocument()
+        {
+            document = null;
+            facade = null;
+        }
+
+        public void Dispose()
+        {
+            CloseDocument();
+        }
+
+        void Open(byte[] data, string password = null)
+        {
+            PdfDocument loaded = PdfDocument.Load(data, password);
+            document = loaded;
+            facade = null;
+        }
+
+        byte[] Write(PdfSaveOptions options)
+        {
+            if (document == null)
+                throw new InvalidOperationException("No document is loaded.");
+            return PdfDocumentWriter.Write(document, options ?? new PdfSaveOptions());
+        }
+    }
+}

@@ -1,0 +1,15 @@
+// Stand-in for DevExpress: how the PDF viewer chooses its zoom factor.
+namespace DevExpress.XtraPdfViewer
+{
+    public enum PdfZoomMode
+    {
+        /// <summary>The factor set through PdfViewer.ZoomFactor.</summary>
+        Custom,
+        /// <summary>100 %.</summary>
+        ActualSize,
+        /// <summary>The widest page fills the width of the view.</summary>
+        FitToWidth,
+        /// <summary>The largest page fits the view whole.</summary>
+        FitToVisible,
+    }
+}
