@@ -26,12 +26,13 @@ namespace AlroVo
         private readonly PdfViewer viewer;
         private readonly RibbonControl ribbon;
         private readonly AnnotationToolManager tools;
-        private readonly TrayIcon trayIcon;
+        private TrayIcon trayIcon;
         private readonly SignaturePopup signaturePopup;
         private readonly TextPropertiesPopup textPopup;
         private readonly InkPropertiesPopup inkPopup;
         private readonly BarButtonItem textButton;
         private readonly BarButtonItem inkButton;
+        private FormWindowState lastWindowState;
 
         /// <summary>
         /// filePath, when not empty, is opened once the window loads.
@@ -58,7 +59,6 @@ namespace AlroVo
             viewer = new PdfViewer { Dock = DockStyle.Fill };
             ribbon = new RibbonControl();
             tools = new AnnotationToolManager();
-            trayIcon = new TrayIcon();
 
             RibbonPage homePage = new RibbonPage(LocalizationHelper.TranslateText("Home"));
             RibbonPageGroup fileGroup = new RibbonPageGroup(LocalizationHelper.TranslateText("File"));
@@ -124,12 +124,22 @@ namespace AlroVo
         {
             if (show)
             {
+                // A new icon for each stay in the tray: under Mono an icon once hidden does not
+                // dock again.
+                if (trayIcon == null)
+                {
+                    trayIcon = new TrayIcon();
+                }
                 trayIcon.Display();
                 Hide();
             }
-            else
+            else if (trayIcon != null)
             {
-                trayIcon.Hide();
+                TrayIcon shown = trayIcon;
+                trayIcon = null;
+                shown.Hide();
+                // Disposed later, since the icon's own click or menu handler is still running.
+                BeginInvoke(new Action(shown.Dispose));
             }
         }
 
@@ -155,13 +165,19 @@ namespace AlroVo
             Task.Run(new Action(CheckForUpdate));
         }
 
+        /// <summary>
+        /// Only the change into the minimised state moves the window to the tray: under Mono the
+        /// state still reads Minimized for a while after the tray restored the window.
+        /// </summary>
         protected override void OnResize(EventArgs e)
         {
             base.OnResize(e);
-            if (WindowState == FormWindowState.Minimized)
+            FormWindowState state = WindowState;
+            if (state == FormWindowState.Minimized && lastWindowState != FormWindowState.Minimized)
             {
                 ShowInTray(true);
             }
+            lastWindowState = state;
         }
 
         protected override void OnFormClosing(FormClosingEventArgs e)
@@ -181,7 +197,10 @@ namespace AlroVo
         {
             DocumentMetadataStore.Changed -= UpdateCaption;
             tools.Dispose();
-            trayIcon.Dispose();
+            if (trayIcon != null)
+            {
+                trayIcon.Dispose();
+            }
             base.OnFormClosed(e);
         }
 
@@ -384,7 +403,13 @@ namespace AlroVo
             try
             {
                 UpdateHelper.UpdateCheckData data = UpdateHelper.GetUpdateCheckData(true);
-                if (data == null || string.IsNullOrEmpty(data.LatestVersion)
+                // Without an answer the silent check returns null rather than throwing.
+                if (data == null)
+                {
+                    LogHelper.LogEvent("Update check failed: the update server gave no version.");
+                    return;
+                }
+                if (string.IsNullOrEmpty(data.LatestVersion)
                     || !UpdateHelper.IsNewerVersion(data.LatestVersion)
                     || data.LatestVersion == Settings.Default.SkipThisVersion)
                 {

@@ -30,6 +30,7 @@ namespace AlroVo
             {
                 Settings.Default.UniqueId = Guid.NewGuid();
             }
+            Settings.Default.Save();
 
             ThemeHelper.ApplyFromSettings();
 

@@ -17,6 +17,7 @@ namespace AlroVo.Annotations
         Font font;
         bool closing;
         bool commitRequested;
+        bool hadFocus;
 
         internal TextEditorForm(Font font, Color color, string text)
         {
@@ -86,7 +87,26 @@ namespace AlroVo.Annotations
         {
             // Focus moving away while the form closes is not a request of its own.
             closing = true;
+            hadFocus = ContainsFocus;
             base.OnFormClosing(e);
+        }
+
+        protected override void OnFormClosed(FormClosedEventArgs e)
+        {
+            base.OnFormClosed(e);
+            // Mono leaves the keyboard with no window when an active owned form closes; the owner
+            // takes it back, as Windows does, so its keys (ESC, Delete, Ctrl+Z) keep working. Deferred
+            // until this window is gone, or its going takes the focus along again.
+            Form owner = Owner;
+            if (hadFocus && owner != null && !owner.IsDisposed && owner.IsHandleCreated)
+                owner.BeginInvoke(new Action(delegate
+                {
+                    if (owner.IsDisposed)
+                        return;
+                    owner.Activate();
+                    if (owner.ActiveControl != null)
+                        owner.ActiveControl.Focus();
+                }));
         }
 
         protected override void Dispose(bool disposing)

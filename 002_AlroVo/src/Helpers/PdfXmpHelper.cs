@@ -41,7 +41,7 @@ namespace AlroVo.Helpers
             if (description == null)
                 return null;
 
-            // Each Set first removes every element of that name anywhere in the document, then
+            // Each Set first removes every element or attribute of that name anywhere in the document, then
             // adds the new one to the first Description. Properties spread over several
             // Description elements end up in one, and an empty value deletes the property.
             Set(document, description, Dc + "title", Alt(metadata.Title));
@@ -110,6 +110,8 @@ namespace AlroVo.Helpers
         private static void Set(XDocument document, XElement description, XName name, XElement content)
         {
             foreach (XElement existing in document.Descendants(name).ToList())
+                existing.Remove();
+            foreach (XAttribute existing in document.Descendants().Attributes(name).ToList())
                 existing.Remove();
             if (content == null)
                 return;

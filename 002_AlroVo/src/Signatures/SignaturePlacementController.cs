@@ -253,6 +253,10 @@ namespace AlroVo.Signatures
             }
 
             target.Invalidate();
+            // The swallowed click would have given the page the keyboard; it takes it here, so the
+            // Delete key reaches the new selection.
+            if (surface != null && surface.CanFocus)
+                surface.Focus();
             // The session is over before anyone hears of the new object, so a handler may start the
             // next placement.
             Stop();

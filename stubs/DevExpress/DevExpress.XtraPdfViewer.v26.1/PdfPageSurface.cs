@@ -421,8 +421,9 @@ namespace DevExpress.XtraPdfViewer
         }
 
         /// <summary>
-        /// The wheel message goes to the focused control; while the pointer is over the pages of
-        /// this surface, another control of the same window has it and this surface scrolls.
+        /// The wheel message goes to the focused control. While the pointer is over the pages of
+        /// this surface, a wheel message for another control of the same window, or of a window it
+        /// owns, scrolls this surface instead.
         /// </summary>
         sealed class WheelFilter : IMessageFilter
         {
@@ -442,11 +443,21 @@ namespace DevExpress.XtraPdfViewer
                     return false;
                 }
                 Control target = Control.FromHandle(m.HWnd);
-                if (target == null || target.FindForm() != surface.FindForm())
+                Form form = surface.FindForm();
+                Form targetForm = target != null ? target.FindForm() : null;
+                if (form == null || targetForm == null || (targetForm != form && targetForm.Owner != form))
                 {
                     return false;
                 }
-                Point point = surface.PointToClient(MousePosition);
+                Point screen = MousePosition;
+                foreach (Form owned in form.OwnedForms)
+                {
+                    if (owned.Visible && owned.Bounds.Contains(screen))
+                    {
+                        return false;
+                    }
+                }
+                Point point = surface.PointToClient(screen);
                 if (!new Rectangle(Point.Empty, surface.ViewSize).Contains(point))
                 {
                     return false;
