@@ -197,11 +197,23 @@ namespace AlroVo
         {
             DocumentMetadataStore.Changed -= UpdateCaption;
             tools.Dispose();
+            // Only hidden here: the tray menu's Exit closes the window from inside the icon's own
+            // handler, and under Mono disposing the icon there hangs the process on its way out.
             if (trayIcon != null)
             {
-                trayIcon.Dispose();
+                trayIcon.Hide();
             }
             base.OnFormClosed(e);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && trayIcon != null)
+            {
+                trayIcon.Dispose();
+                trayIcon = null;
+            }
+            base.Dispose(disposing);
         }
 
         private BarButtonItem AddButton(RibbonPageGroup group, string caption, ItemClickEventHandler click)
