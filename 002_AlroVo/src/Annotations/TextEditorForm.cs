@@ -42,7 +42,13 @@ namespace AlroVo.Annotations
             };
             textBox.TextChanged += (s, e) => FitToText();
             textBox.KeyDown += TextBox_KeyDown;
-            textBox.LostFocus += (s, e) => RequestCommit();
+            // Under a window manager Mono takes the focus from the box and gives it back when the form is
+            // activated; only focus that has left the form by the time the queue gets here asks to commit.
+            textBox.LostFocus += (s, e) =>
+            {
+                if (!closing)
+                    BeginInvoke(new Action(delegate { if (!ContainsFocus) RequestCommit(); }));
+            };
             Controls.Add(textBox);
 
             SetFont(font, color);

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
-using System.Text;
-using System.Text.RegularExpressions;
 using DevExpress.Pdf;
 using DevExpress.XtraPdfViewer;
 
@@ -18,12 +16,6 @@ namespace AlroVo.Helpers
     internal static class PdfAttachmentHelper
     {
         const BindingFlags Any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-
-        /// <summary>
-        /// pdfaid:part written as an XMP attribute or element. PDF/A keeps its metadata stream
-        /// unfiltered, so the packet can be read from the file's bytes.
-        /// </summary>
-        static readonly Regex PdfAPart = new Regex(@"pdfaid:part\s*=\s*[""']\s*\d|<pdfaid:part>\s*\d", RegexOptions.Compiled);
 
         /// <summary>
         /// The document the viewer holds, null when none. The viewer keeps it in its document
@@ -149,18 +141,23 @@ namespace AlroVo.Helpers
         }
 
         /// <summary>
-        /// A PDF file (its header within the first kilobyte) whose XMP metadata names a PDF/A part.
+        /// A PDF file whose current XMP metadata names a PDF/A level; anything that cannot be read
+        /// as a PDF is not.
         /// </summary>
         static bool IsPdfA(byte[] data)
         {
-            if (data == null || data.Length < 5)
+            try
+            {
+                using (PdfDocumentProcessor processor = new PdfDocumentProcessor())
+                {
+                    processor.LoadDocument(new MemoryStream(data), true);
+                    return processor.Document.PdfACompatibility != PdfACompatibility.None;
+                }
+            }
+            catch (Exception)
             {
                 return false;
             }
-            // Latin-1 keeps one character per byte, so binary streams cannot break the text apart.
-            string text = Encoding.GetEncoding(28591).GetString(data);
-            int header = text.IndexOf("%PDF-", StringComparison.Ordinal);
-            return header >= 0 && header < 1024 && PdfAPart.IsMatch(text);
         }
 
         /// <summary>The MIME type of the common kinds of file; any other is application/octet-stream.</summary>

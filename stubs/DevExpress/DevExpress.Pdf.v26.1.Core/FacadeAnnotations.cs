@@ -83,8 +83,8 @@ namespace DevExpress.Pdf
 
         public DateTimeOffset? CreationDate
         {
-            get { return FacadeAppearance.ParseDate(GetText("/CreationDate")); }
-            set { SetText("/CreationDate", value.HasValue ? FacadeAppearance.FormatDate(value.Value) : null); }
+            get { return SharpObjects.ParseDate(GetText("/CreationDate")); }
+            set { SetText("/CreationDate", value.HasValue ? SharpObjects.FormatDate(value.Value) : null); }
         }
 
         /// <summary>The annotation's colour (/C): the fill behind a free text, the line of an ink; null when it has none.</summary>

@@ -8,7 +8,6 @@ using System.Drawing.Imaging;
 using System.Globalization;
 using System.Runtime.InteropServices;
 using System.Text;
-using System.Text.RegularExpressions;
 using Sharp = PdfSharp.Pdf;
 
 namespace DevExpress.Pdf
@@ -79,40 +78,6 @@ namespace DevExpress.Pdf
             return Number(color.R) + " " + Number(color.G) + " " + Number(color.B);
         }
 
-        internal static string FormatDate(DateTimeOffset date)
-        {
-            TimeSpan offset = date.Offset;
-            string sign = offset < TimeSpan.Zero ? "-" : "+";
-            offset = offset.Duration();
-            return "D:" + date.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture) + sign
-                + offset.Hours.ToString("00", CultureInfo.InvariantCulture) + "'" + offset.Minutes.ToString("00", CultureInfo.InvariantCulture) + "'";
-        }
-
-        internal static DateTimeOffset? ParseDate(string text)
-        {
-            if (text == null)
-                return null;
-            Match m = Regex.Match(text.Trim(), @"^(?:D:)?(\d{4})(\d{2})?(\d{2})?(\d{2})?(\d{2})?(\d{2})?(?:([Zz+\-])(\d{2})?'?(\d{2})?'?)?");
-            if (!m.Success)
-                return null;
-            try
-            {
-                Func<int, int, int> part = (group, absent) => m.Groups[group].Success ? int.Parse(m.Groups[group].Value, CultureInfo.InvariantCulture) : absent;
-                TimeSpan offset = TimeSpan.Zero;
-                if (m.Groups[7].Success && m.Groups[7].Value != "Z" && m.Groups[7].Value != "z")
-                {
-                    offset = new TimeSpan(part(8, 0), part(9, 0), 0);
-                    if (m.Groups[7].Value == "-")
-                        offset = offset.Negate();
-                }
-                return new DateTimeOffset(part(1, 1), part(2, 1), part(3, 1), part(4, 0), part(5, 0), part(6, 0), offset);
-            }
-            catch (ArgumentException)
-            {
-                return null;
-            }
-        }
-
         /// <summary>A form XObject of the given box, turned counter-clockwise by the rotation (0, 90, 180 or 270).</summary>
         internal static Sharp.PdfDictionary CreateForm(Sharp.PdfDocument owner, double width, double height, int rotation, string content, Sharp.PdfDictionary resources)
         {
@@ -162,8 +127,9 @@ namespace DevExpress.Pdf
             font.Elements.SetName("/Subtype", "/Type1");
             font.Elements.SetName("/BaseFont", "/" + style.BaseFont);
             font.Elements.SetName("/Encoding", "/WinAnsiEncoding");
+            owner.Internals.AddObject(font);
             Sharp.PdfDictionary fonts = new Sharp.PdfDictionary(owner);
-            fonts.Elements["/" + style.ResourceName] = font;
+            fonts.Elements["/" + style.ResourceName] = font.Reference;
             resources.Elements["/Font"] = fonts;
             return resources;
         }

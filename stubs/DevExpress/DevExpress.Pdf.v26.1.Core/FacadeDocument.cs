@@ -106,7 +106,7 @@ namespace DevExpress.Pdf
             annotation.Elements["/Rect"] = FacadeAppearance.Array(owner, rectangle.Left, rectangle.Bottom, rectangle.Right, rectangle.Top);
             // Printed, like the page it sits on.
             annotation.Elements.SetInteger("/F", 4);
-            annotation.Elements["/M"] = new Sharp.PdfString(FacadeAppearance.FormatDate(DateTimeOffset.Now));
+            annotation.Elements["/M"] = new Sharp.PdfString(SharpObjects.FormatDate(DateTimeOffset.Now));
             owner.Internals.AddObject(annotation);
             annotation.Elements.SetReference("/P", page);
 

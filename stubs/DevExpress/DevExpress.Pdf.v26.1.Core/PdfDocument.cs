@@ -2,6 +2,7 @@
 // changed in place; PdfDocumentWriter writes it.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -33,7 +34,12 @@ namespace DevExpress.Pdf
 
             for (int i = 0; i < sharpDocument.Pages.Count; i++)
                 pages.Add(new PdfPage(this, sharpDocument.Pages[i]));
-            version = ToFileVersion(sharpDocument.Version);
+            // The catalog's /Version overrides the header when it names a later version.
+            int number = sharpDocument.Version;
+            double catalogVersion;
+            if (double.TryParse(Catalog.Elements.GetName("/Version").TrimStart('/'), NumberStyles.Float, CultureInfo.InvariantCulture, out catalogVersion))
+                number = Math.Max(number, (int)Math.Round(catalogVersion * 10));
+            version = ToFileVersion(number);
             Sharp.PdfDictionary metadata = Catalog.Elements.GetDictionary("/Metadata");
             xmp = metadata != null ? SharpObjects.StreamData(metadata) : null;
             outputIntents = PdfOutputIntent.Read(Catalog);

@@ -14,7 +14,6 @@ namespace DevExpress.Pdf
 {
     public enum PdfConversionIssueSeverity
     {
-        Information,
         Warning,
         Error,
     }
@@ -30,11 +29,6 @@ namespace DevExpress.Pdf
         public PdfConversionIssueSeverity Severity { get; }
 
         public string Message { get; }
-
-        public override string ToString()
-        {
-            return Severity + ": " + Message;
-        }
     }
 
     public class PdfConversionReport

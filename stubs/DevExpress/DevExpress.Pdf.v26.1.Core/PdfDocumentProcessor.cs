@@ -21,11 +21,6 @@ namespace DevExpress.Pdf
             get { return document == null ? null : facade ?? (facade = new PdfDocumentFacade(document)); }
         }
 
-        public void LoadDocument(string path)
-        {
-            Open(File.ReadAllBytes(path));
-        }
-
         /// <summary>Reads the whole document from the stream, so the stream may be closed right after.</summary>
         public void LoadDocument(Stream stream, bool detachStreamAfterLoadComplete)
         {
@@ -50,17 +45,6 @@ namespace DevExpress.Pdf
         {
             byte[] data = Write(options);
             File.WriteAllBytes(path, data);
-        }
-
-        public void SaveDocument(Stream stream)
-        {
-            SaveDocument(stream, new PdfSaveOptions());
-        }
-
-        internal void SaveDocument(Stream stream, PdfSaveOptions options)
-        {
-            byte[] data = Write(options);
-            stream.Write(data, 0, data.Length);
         }
 
         public void CloseDocument()

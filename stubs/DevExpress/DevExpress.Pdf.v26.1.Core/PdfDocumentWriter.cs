@@ -37,6 +37,9 @@ namespace DevExpress.Pdf
             foreach (KeyValuePair<string, Sharp.PdfItem> entry in document.Info.Elements)
                 info.Add(entry);
 
+            // Without a colour mode PDFsharp leaves the pages as they were, with no transparency
+            // group of its own added (which PDF/A-1 forbids).
+            sharp.Options.ColorMode = Sharp.PdfColorMode.Undefined;
             byte[] written;
             using (MemoryStream stream = new MemoryStream())
             {

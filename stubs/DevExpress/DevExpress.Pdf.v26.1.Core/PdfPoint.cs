@@ -12,10 +12,5 @@ namespace DevExpress.Pdf
         public double X { get; }
 
         public double Y { get; }
-
-        public override string ToString()
-        {
-            return string.Format(System.Globalization.CultureInfo.InvariantCulture, "({0}, {1})", X, Y);
-        }
     }
 }

@@ -30,10 +30,5 @@ namespace DevExpress.Pdf
         {
             get { return Top - Bottom; }
         }
-
-        public override string ToString()
-        {
-            return string.Format(System.Globalization.CultureInfo.InvariantCulture, "[{0} {1} {2} {3}]", Left, Bottom, Right, Top);
-        }
     }
 }

@@ -15,11 +15,6 @@ namespace DevExpress.Pdf.Native
 
         public PdfFileAttachment Attachment { get; }
 
-        internal object IconService
-        {
-            get { return iconService; }
-        }
-
         public override string ToString()
         {
             return Attachment != null ? Attachment.FileName : string.Empty;

@@ -73,7 +73,13 @@ namespace DevExpress.XtraBars
             ownerButton = null;
             CloseUp?.Invoke(this, EventArgs.Empty);
             if (owner != null && owner.Visible)
+            {
                 owner.Activate();
+                // Mono leaves the keyboard with no window when the pop-up hides; the owner's control
+                // takes it back, as on Windows.
+                if (owner.ActiveControl != null)
+                    owner.ActiveControl.Focus();
+            }
         }
 
         void Show(Point screenPoint, Control button, Form owner)

@@ -3,13 +3,14 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Drawing2D;
+using System.Drawing.Text;
 using System.IO;
 
 namespace DevExpress.Pdf.Drawing
 {
     /// <summary>
-    /// Gives a file type's icon from its extension: the system's icons are not read, so every type
-    /// gets the same plain sheet, drawn once per extension and kept.
+    /// Gives a file type's icon from its extension: the system's icons are not read, so each type
+    /// gets a sheet with its extension written on it, drawn once per extension and kept.
     /// </summary>
     public class Win32IconService
     {
@@ -28,14 +29,15 @@ namespace DevExpress.Pdf.Drawing
             Image icon;
             if (!icons.TryGetValue(extension, out icon))
             {
-                icon = DrawSheet();
+                icon = DrawSheet(extension.TrimStart('.').ToUpperInvariant());
                 icons[extension] = icon;
             }
             return icon;
         }
 
-        // A sheet of paper with its top right corner folded.
-        static Image DrawSheet()
+        // A sheet of paper with its top right corner folded and, unless it is empty, the extension
+        // on a band across its lower half, in letters made smaller to fit.
+        static Image DrawSheet(string extension)
         {
             Bitmap bitmap = new Bitmap(IconSize, IconSize);
             using (Graphics graphics = Graphics.FromImage(bitmap))
@@ -51,6 +53,20 @@ namespace DevExpress.Pdf.Drawing
                 graphics.FillPolygon(Brushes.White, outline);
                 graphics.DrawPolygon(pen, outline);
                 graphics.DrawLines(pen, new[] { new PointF(9.5f, 0.5f), new PointF(9.5f, 4.5f), new PointF(13.5f, 4.5f) });
+                if (extension.Length > 0)
+                {
+                    RectangleF band = new RectangleF(0, 7, IconSize, 7);
+                    graphics.FillRectangle(Brushes.SteelBlue, band);
+                    graphics.TextRenderingHint = TextRenderingHint.AntiAliasGridFit;
+                    using (StringFormat format = new StringFormat(StringFormat.GenericTypographic) { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center, FormatFlags = StringFormatFlags.NoWrap })
+                    {
+                        float size = 6.5f;
+                        using (Font font = new Font(FontFamily.GenericSansSerif, size, FontStyle.Bold, GraphicsUnit.Pixel))
+                            size *= Math.Min(1, IconSize / graphics.MeasureString(extension, font, PointF.Empty, format).Width);
+                        using (Font font = new Font(FontFamily.GenericSansSerif, size, FontStyle.Bold, GraphicsUnit.Pixel))
+                            graphics.DrawString(extension, font, Brushes.White, band, format);
+                    }
+                }
             }
             return bitmap;
         }
