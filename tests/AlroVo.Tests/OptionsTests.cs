@@ -1,0 +1,46 @@
+using System.Globalization;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using AlroVo.Properties;
+using Xunit;
+
+namespace AlroVo.Tests
+{
+    public class OptionsTests
+    {
+        /// <summary>Choosing Deutsch saves DE and asks, in German, whether to restart (answered No).</summary>
+        [Fact]
+        public void AChangedLanguageIsSavedAndARestartOffered()
+        {
+            CultureInfo uiCulture = Thread.CurrentThread.CurrentUICulture, formatCulture = Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                using (new TempAppData())
+                using (new SettingsSnapshot("UILanguage"))
+                {
+                    Settings.Default.UILanguage = "";
+                    using (OptionsForm form = new OptionsForm())
+                    {
+                        var seen = TestPdf.AnswerDialogs(() =>
+                        {
+                            form.Show();
+                            form.Controls.OfType<ComboBox>().Single().SelectedItem = form.Controls.OfType<ComboBox>().Single()
+                                .Items.Cast<object>().Single(item => item.ToString() == "Deutsch");
+                            ((Button)form.AcceptButton).PerformClick();
+                        }, "No");
+
+                        Assert.Equal(new[] { "Neustart erforderlich" }, seen);
+                        Assert.Equal(DialogResult.OK, form.DialogResult);
+                    }
+                    Assert.Equal("DE", Settings.Default.UILanguage);
+                }
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentUICulture = uiCulture;
+                Thread.CurrentThread.CurrentCulture = formatCulture;
+            }
+        }
+    }
+}
