@@ -26,7 +26,7 @@ namespace AlroVo.Tests
             MoveTo(viewer, surfacePoint);
             Xdotool("click 1");
             // A press soon after at the same spot would be a double click.
-            DialogCloser.PumpUntil(() => false, SystemInformation.DoubleClickTime + 100);
+            DialogAnswerer.PumpUntil(() => false, SystemInformation.DoubleClickTime + 100);
         }
 
         public static void Drag(PdfViewer viewer, Point from, Point to)
@@ -49,7 +49,7 @@ namespace AlroVo.Tests
             using (Process process = Process.Start(new ProcessStartInfo("xdotool", arguments) { UseShellExecute = false }))
                 process.WaitForExit();
             // Lets the X events arrive and the program's deferred work run.
-            DialogCloser.PumpUntil(() => false, 150);
+            DialogAnswerer.PumpUntil(() => false, 150);
         }
     }
 }

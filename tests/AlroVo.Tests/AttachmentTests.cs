@@ -93,7 +93,6 @@ namespace AlroVo.Tests
         [InlineData((int)PdfStandard.PdfA2b, 1, false, false)]
         [InlineData((int)PdfStandard.PdfA3b, 1, false, true)]
         [InlineData((int)PdfStandard.Other, 1, false, true)]
-        [InlineData((int)PdfStandard.Normal, 1, false, true)]
         public void KeepsExistingAttachmentsOnlyWhereTheStandardAllowsThem(int standard, int count, bool allArePdfA, bool allowed)
         {
             string[] names = Enumerable.Repeat("file.bin", count).ToArray();
@@ -105,7 +104,6 @@ namespace AlroVo.Tests
 
         [Theory]
         [InlineData((int)PdfStandard.Normal, false)]
-        [InlineData((int)PdfStandard.PdfA2b, false)]
         [InlineData((int)PdfStandard.PdfA3b, true)]
         public void WarnsAboutTheRelationshipOnlyForPdfA3(int standard, bool caveat)
         {

@@ -17,7 +17,11 @@ namespace AlroVo.Tests
             AnnotationCommandFactoryService.Install(viewer);
             PdfViewerCommand command = viewer.GetService<IPdfViewerCommandFactoryService>().CreateCommand(PdfViewerCommandId.SaveAsFile);
             Assert.IsType<AnnotationSaveAsCommand>(command);
-            return TestPdf.AnswerDialogs(command.Execute, answers);
+            using (DialogAnswerer dialogs = new DialogAnswerer(answers))
+            {
+                command.Execute();
+                return dialogs.Captions;
+            }
         }
 
         [Fact]

@@ -21,7 +21,7 @@ namespace AlroVo.Tests
         {
             using (LocalUpdateServer server = new LocalUpdateServer("1.0.0.0"))
             using (new SettingsSnapshot("UpdateUrl", "FeedbackRating", "FeedbackComments", "EmailAddress"))
-            using (DialogCloser dialogs = new DialogCloser())
+            using (DialogAnswerer dialogs = new DialogAnswerer("OK"))
             using (FeedbackForm form = new FeedbackForm())
             {
                 Settings.Default["UpdateUrl"] = server.Url;
@@ -31,7 +31,6 @@ namespace AlroVo.Tests
                 form.Controls.Find("emailTextbox", true).Single().Text = email;
 
                 ((Button)form.Controls.Find("sendButton", true).Single()).PerformClick();
-                DialogCloser.PumpUntil(() => dialogs.Captions.Any(), 10000);
 
                 Assert.EndsWith(" - " + caption, dialogs.Captions.Single());
                 Assert.Equal(sent, !form.Visible);

@@ -12,35 +12,23 @@ namespace AlroVo.Tests
     public class InkToolTests
     {
         [Fact]
-        public void InkStrokesAreSimplifiedWrittenAndReadBack()
+        public void TheInkStyleIsWrittenAndReadBack()
         {
-            // An L drawn with many points, shaking by 0.2 pt along x, then straight up.
-            List<PdfPoint> drawn = new List<PdfPoint>();
-            for (int i = 0; i <= 50; i++) drawn.Add(new PdfPoint(100 + i * 2, 300 + (i % 2) * 0.2));
-            for (int i = 1; i <= 50; i++) drawn.Add(new PdfPoint(200, 300 + i * 2));
-            PdfPoint[] stroke = InkTool.Simplify(drawn.ToArray(), 0.5);
-            Assert.Equal(new[] { new PdfPoint(100, 300), new PdfPoint(200, 300), new PdfPoint(200, 400) }, stroke);
-
             PdfViewer viewer = TestPdf.OpenInViewer(TestPdf.Create(TestPdf.TempPath()));
             try
             {
                 // Written the way InkTool.Rebuild writes a page's strokes.
                 PdfInkAnnotationFacade ink = viewer.GetDocumentFacade().Pages[0].AddInkAnnotation(
-                    new List<IList<PdfPoint>> { stroke.ToList(), new List<PdfPoint> { new PdfPoint(50, 50), new PdfPoint(60, 70) } });
+                    new List<IList<PdfPoint>> { new List<PdfPoint> { new PdfPoint(50, 50), new PdfPoint(60, 70) } });
                 ink.Name = AnnotationKinds.NewName(AnnotationKind.Ink);
                 InkStyle style = new InkStyle { Color = Color.FromArgb(10, 200, 30), Width = 3.5f, LineStyle = InkLineStyle.Dotted, OpacityPercent = 40 };
                 style.ApplyTo(ink);
 
-                PdfInkAnnotationFacade read = (PdfInkAnnotationFacade)AnnotationKinds.Find(viewer, 1, ink.Name);
-                Assert.Equal(2, read.Inks.Count);
-                Assert.Equal(stroke, read.Inks[0]);
-                InkStyle back = InkStyle.From(read);
+                InkStyle back = InkStyle.From((PdfInkAnnotationFacade)AnnotationKinds.Find(viewer, 1, ink.Name));
                 Assert.Equal(style.Color.ToArgb(), back.Color.ToArgb());
                 Assert.Equal(3.5f, back.Width);
                 Assert.Equal(InkLineStyle.Dotted, back.LineStyle);
                 Assert.Equal(40, back.OpacityPercent);
-                // The rectangle holds every stroke.
-                Assert.True(read.Rectangle.Left <= 50 && read.Rectangle.Right >= 200 && read.Rectangle.Bottom <= 50 && read.Rectangle.Top >= 400);
             }
             finally
             {

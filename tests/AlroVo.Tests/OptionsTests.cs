@@ -21,16 +21,14 @@ namespace AlroVo.Tests
                 {
                     Settings.Default.UILanguage = "";
                     using (OptionsForm form = new OptionsForm())
+                    using (DialogAnswerer dialogs = new DialogAnswerer("No"))
                     {
-                        var seen = TestPdf.AnswerDialogs(() =>
-                        {
-                            form.Show();
-                            form.Controls.OfType<ComboBox>().Single().SelectedItem = form.Controls.OfType<ComboBox>().Single()
-                                .Items.Cast<object>().Single(item => item.ToString() == "Deutsch");
-                            ((Button)form.AcceptButton).PerformClick();
-                        }, "No");
+                        form.Show();
+                        ComboBox language = form.Controls.OfType<ComboBox>().Single();
+                        language.SelectedItem = language.Items.Cast<object>().Single(item => item.ToString() == "Deutsch");
+                        ((Button)form.AcceptButton).PerformClick();
 
-                        Assert.Equal(new[] { "Neustart erforderlich" }, seen);
+                        Assert.Equal(new[] { "Neustart erforderlich" }, dialogs.Captions);
                         Assert.Equal(DialogResult.OK, form.DialogResult);
                     }
                     Assert.Equal("DE", Settings.Default.UILanguage);

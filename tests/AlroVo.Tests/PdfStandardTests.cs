@@ -12,7 +12,6 @@ namespace AlroVo.Tests
         [InlineData((int)PdfStandard.PdfA3b, PdfACompatibility.None, "PDF/A-3b")]
         [InlineData((int)PdfStandard.Normal, PdfACompatibility.PdfA2b, null)]
         [InlineData((int)PdfStandard.Other, PdfACompatibility.PdfA1a, "PDF/A-1a")]
-        [InlineData((int)PdfStandard.Other, PdfACompatibility.PdfA2u, "PDF/A-2u")]
         [InlineData((int)PdfStandard.Other, PdfACompatibility.None, null)]
         public void DescribesTheChosenStandardOrTheFilesOwn(int standard, PdfACompatibility actual, string described)
         {

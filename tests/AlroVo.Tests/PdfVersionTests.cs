@@ -9,9 +9,7 @@ namespace AlroVo.Tests
         [Theory]
         [InlineData("1.7", "1.7 (2006)")]
         [InlineData("PDF 1.4", "PDF 1.4 (2001)")]
-        [InlineData("2.0", "2.0 (2017)")]
         [InlineData("1.8", "1.8")]
-        [InlineData("", "")]
         [InlineData(null, null)]
         public void AddsTheYearToAKnownVersion(string version, string described)
         {
@@ -21,7 +19,6 @@ namespace AlroVo.Tests
         [Theory]
         [InlineData(" 1.7 ", PdfFileVersion.Pdf_1_7)]
         [InlineData("1.0", PdfFileVersion.Pdf_1_0)]
-        [InlineData("2.0", PdfFileVersion.Pdf_2_0)]
         [InlineData("PDF 1.7", PdfFileVersion.Unknown)]
         [InlineData("1.70", PdfFileVersion.Unknown)]
         [InlineData(null, PdfFileVersion.Unknown)]

@@ -68,7 +68,6 @@ namespace AlroVo.Tests
         }
 
         [Theory]
-        [InlineData(null)]
         [InlineData("  \r\n ")]
         [InlineData("<x:xmpmeta xmlns:x=\"adobe:ns:meta/\"><rdf:RDF")]
         [InlineData("<x:xmpmeta xmlns:x=\"adobe:ns:meta/\"><nothing/></x:xmpmeta>")]

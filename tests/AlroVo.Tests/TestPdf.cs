@@ -1,7 +1,5 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using DevExpress.XtraPdfViewer;
@@ -107,61 +105,6 @@ namespace AlroVo.Tests
             if (stream?.Stream != null)
             {
                 text.Append(Encoding.GetEncoding(1252).GetString(stream.Stream.UnfilteredValue)).Append('\n');
-            }
-        }
-
-        /// <summary>
-        /// Runs an action that shows modal dialogs and answers them in order: an answer holding a
-        /// path separator is typed as the file name of a file dialog and confirmed with its Save or
-        /// Open button; any other answer is the caption of the button to click ("Yes", "No", "OK").
-        /// A dialog beyond the answers is cancelled. Returns the captions of the dialogs seen.
-        /// </summary>
-        public static List<string> AnswerDialogs(Action run, params string[] answers)
-        {
-            List<string> seen = new List<string>();
-            HashSet<Form> handled = new HashSet<Form>();
-            Timer timer = new Timer { Interval = 100 };
-            timer.Tick += (sender, e) =>
-            {
-                foreach (Form dialog in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible && !handled.Contains(f)).ToList())
-                {
-                    handled.Add(dialog);
-                    string answer = seen.Count < answers.Length ? answers[seen.Count] : null;
-                    seen.Add(dialog.Text);
-                    if (answer == null)
-                    {
-                        dialog.DialogResult = DialogResult.Cancel;
-                        continue;
-                    }
-                    if (answer.IndexOf(Path.DirectorySeparatorChar) >= 0)
-                    {
-                        Descendants(dialog).OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = answer;
-                        answer = Descendants(dialog).OfType<Button>().Any(b => b.Text == "Save") ? "Save" : "Open";
-                    }
-                    Descendants(dialog).OfType<Button>().First(b => b.Text.Replace("&", "") == answer).PerformClick();
-                }
-            };
-            timer.Start();
-            try
-            {
-                run();
-            }
-            finally
-            {
-                timer.Dispose();
-            }
-            return seen;
-        }
-
-        static IEnumerable<Control> Descendants(Control parent)
-        {
-            foreach (Control child in parent.Controls)
-            {
-                yield return child;
-                foreach (Control inner in Descendants(child))
-                {
-                    yield return inner;
-                }
             }
         }
     }

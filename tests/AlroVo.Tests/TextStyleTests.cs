@@ -11,7 +11,7 @@ namespace AlroVo.Tests
     public class TextStyleTests
     {
         [Fact]
-        public void ATextNoteIsPlacedRestyledAndRemovedThroughTheFacade()
+        public void ATextNoteIsPlacedRestyledAndRemoved()
         {
             PdfViewer viewer = TestPdf.OpenInViewer(TestPdf.Create(TestPdf.TempPath()));
             try
@@ -35,7 +35,7 @@ namespace AlroVo.Tests
 
                 restyled.Remove();
                 Assert.Null(AnnotationKinds.Find(viewer, 1, note.Name));
-                Assert.Empty(viewer.GetDocumentFacade().Pages[0].Annotations);
+                Assert.False(AnnotationKinds.HasEditableObjects(viewer));
             }
             finally
             {

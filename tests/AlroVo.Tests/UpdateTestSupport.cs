@@ -123,33 +123,57 @@ namespace AlroVo.Tests
     }
 
     /// <summary>
-    /// Runs the message loop and closes every dialog that opens meanwhile (a modal one would block
-    /// the test), after handing it to Seen.
+    /// While it lives, answers every modal dialog that opens, in order, after handing it to Seen:
+    /// an answer holding a path separator is typed as the file name of a file dialog and confirmed
+    /// with its Save or Open button; any other answer is the caption of the button to click ("Yes",
+    /// "No", "OK"). A dialog beyond the answers is cancelled. Captions holds the dialogs seen.
     /// </summary>
-    sealed class DialogCloser : IDisposable
+    sealed class DialogAnswerer : IDisposable
     {
         readonly System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
-        readonly HashSet<Form> before = new HashSet<Form>(Application.OpenForms.Cast<Form>());
+        readonly HashSet<Form> handled = new HashSet<Form>();
+        readonly string[] answers;
         public readonly List<string> Captions = new List<string>();
         public Action<Form> Seen;
 
-        public DialogCloser()
+        public DialogAnswerer(params string[] answers)
         {
+            this.answers = answers;
             timer.Tick += delegate
             {
-                foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
-                {
-                    if (form.Modal && form.Visible && !before.Contains(form))
-                    {
-                        before.Add(form);
-                        Captions.Add(form.Text);
-                        if (Seen != null)
-                            Seen(form);
-                        form.Close();
-                    }
-                }
+                foreach (Form dialog in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible && handled.Add(f)).ToList())
+                    Answer(dialog);
             };
             timer.Start();
+        }
+
+        void Answer(Form dialog)
+        {
+            string answer = Captions.Count < answers.Length ? answers[Captions.Count] : null;
+            Captions.Add(dialog.Text);
+            if (Seen != null)
+                Seen(dialog);
+            if (answer == null)
+            {
+                dialog.DialogResult = DialogResult.Cancel;
+                return;
+            }
+            if (answer.IndexOf(Path.DirectorySeparatorChar) >= 0)
+            {
+                Descendants(dialog).OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = answer;
+                answer = Descendants(dialog).OfType<Button>().Any(b => b.Text == "Save") ? "Save" : "Open";
+            }
+            Descendants(dialog).OfType<Button>().First(b => b.Text.Replace("&", "") == answer).PerformClick();
+        }
+
+        static IEnumerable<Control> Descendants(Control parent)
+        {
+            foreach (Control child in parent.Controls)
+            {
+                yield return child;
+                foreach (Control inner in Descendants(child))
+                    yield return inner;
+            }
         }
 
         /// <summary>Pumps messages until the condition holds or the time is up; returns the condition.</summary>

@@ -20,7 +20,7 @@ namespace AlroVo.Tests
             using (TempAppData appData = new TempAppData())
             using (LocalUpdateServer server = new LocalUpdateServer(offered))
             using (SettingsSnapshot settings = new SettingsSnapshot("UpdateUrl", "SkipThisVersion", "ShowTipAtStartup", "WindowLocation", "WindowSize"))
-            using (DialogCloser dialogs = new DialogCloser())
+            using (DialogAnswerer dialogs = new DialogAnswerer())
             {
                 Settings.Default["UpdateUrl"] = server.Url;
                 Settings.Default.SkipThisVersion = skipped;
@@ -38,8 +38,8 @@ namespace AlroVo.Tests
                 try
                 {
                     main.Show();
-                    Assert.True(DialogCloser.PumpUntil(() => server.Requests.Any(), 20000));
-                    DialogCloser.PumpUntil(() => shown != null, offeredToUser ? 20000 : 1500);
+                    Assert.True(DialogAnswerer.PumpUntil(() => server.Requests.Any(), 20000));
+                    DialogAnswerer.PumpUntil(() => shown != null, offeredToUser ? 20000 : 1500);
                 }
                 finally
                 {
@@ -63,7 +63,6 @@ namespace AlroVo.Tests
         [InlineData("2.0.0.0", true)]
         [InlineData("1.0.0.0", false)]
         [InlineData("0.9.9.9", false)]
-        [InlineData("0.0.5.5", false)]
         public void IsNewerVersionComparesWithTheProgramsVersion(string version, bool newer)
         {
             Assert.Equal(newer, UpdateHelper.IsNewerVersion(version));

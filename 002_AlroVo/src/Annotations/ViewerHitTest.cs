@@ -13,20 +13,11 @@ namespace AlroVo.Annotations
     internal static class ViewerHitTest
     {
         /// <summary>The viewer's child that draws the pages and receives the mouse; null when there is none.</summary>
-        internal static Control FindPageSurface(PdfViewer viewer)
-        {
-            if (viewer == null || viewer.IsDisposed)
-                return null;
-            return Find(viewer);
-        }
-
-        static Control Find(Control parent)
+        internal static Control FindPageSurface(Control parent)
         {
             foreach (Control child in parent.Controls)
             {
-                if (child is PdfPageSurface)
-                    return child;
-                Control found = Find(child);
+                Control found = child is PdfPageSurface ? child : FindPageSurface(child);
                 if (found != null)
                     return found;
             }

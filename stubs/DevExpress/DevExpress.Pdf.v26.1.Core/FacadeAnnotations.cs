@@ -212,9 +212,9 @@ namespace DevExpress.Pdf
             Dictionary.Elements.Remove("/AS");
         }
 
-        string GetText(string key)
+        internal string GetText(string key)
         {
-            return Dictionary.Elements.ContainsKey(key) ? Dictionary.Elements.GetString(key) : null;
+            return SharpObjects.Text(Dictionary, key);
         }
 
         void SetText(string key, string value)
@@ -246,31 +246,31 @@ namespace DevExpress.Pdf
         public string FontName
         {
             get { return GetStyle().FontName; }
-            set { FacadeTextStyle style = GetStyle(); style.FontName = value; SetStyle(style); }
+            set { ChangeStyle(style => style.FontName = value); }
         }
 
         public double FontSize
         {
             get { return GetStyle().FontSize; }
-            set { FacadeTextStyle style = GetStyle(); style.FontSize = value; SetStyle(style); }
+            set { ChangeStyle(style => style.FontSize = value); }
         }
 
         public PdfRGBColor FontColor
         {
             get { return GetStyle().FontColor; }
-            set { FacadeTextStyle style = GetStyle(); style.FontColor = value; SetStyle(style); }
+            set { ChangeStyle(style => style.FontColor = value); }
         }
 
         public bool FontBold
         {
             get { return GetStyle().FontBold; }
-            set { FacadeTextStyle style = GetStyle(); style.FontBold = value; SetStyle(style); }
+            set { ChangeStyle(style => style.FontBold = value); }
         }
 
         public bool FontItalic
         {
             get { return GetStyle().FontItalic; }
-            set { FacadeTextStyle style = GetStyle(); style.FontItalic = value; SetStyle(style); }
+            set { ChangeStyle(style => style.FontItalic = value); }
         }
 
         /// <summary>
@@ -287,8 +287,14 @@ namespace DevExpress.Pdf
 
         internal FacadeTextStyle GetStyle()
         {
-            return FacadeTextStyle.Parse(Dictionary.Elements.ContainsKey("/DA") ? Dictionary.Elements.GetString("/DA") : null,
-                Dictionary.Elements.ContainsKey("/DS") ? Dictionary.Elements.GetString("/DS") : null);
+            return FacadeTextStyle.Parse(GetText("/DA"), GetText("/DS"));
+        }
+
+        void ChangeStyle(Action<FacadeTextStyle> change)
+        {
+            FacadeTextStyle style = GetStyle();
+            change(style);
+            SetStyle(style);
         }
 
         internal void SetStyle(FacadeTextStyle style)
@@ -306,7 +312,7 @@ namespace DevExpress.Pdf
         {
         }
 
-        /// <summary>The strokes, in page space. Adding, removing or clearing writes /InkList at once.</summary>
+        /// <summary>The strokes, in page space. Adding or clearing (what the program does) writes /InkList at once.</summary>
         public IList<PdfPoint[]> Inks
         {
             get { return new InkList(this); }
@@ -435,7 +441,7 @@ namespace DevExpress.Pdf
             Dictionary.Elements["/InkList"] = inkList;
         }
 
-        /// <summary>The strokes as a list that writes itself back to /InkList on every change.</summary>
+        /// <summary>The strokes as a list that writes itself back to /InkList when a stroke is added or the list cleared.</summary>
         sealed class InkList : Collection<PdfPoint[]>
         {
             readonly PdfInkAnnotationFacade owner;
@@ -450,18 +456,6 @@ namespace DevExpress.Pdf
             protected override void InsertItem(int index, PdfPoint[] item)
             {
                 base.InsertItem(index, item);
-                owner.WriteInks(this);
-            }
-
-            protected override void SetItem(int index, PdfPoint[] item)
-            {
-                base.SetItem(index, item);
-                owner.WriteInks(this);
-            }
-
-            protected override void RemoveItem(int index)
-            {
-                base.RemoveItem(index);
                 owner.WriteInks(this);
             }
 

@@ -2,35 +2,13 @@
 // written from the program's callers.
 namespace DevExpress.Pdf
 {
-    /// <summary>The annotation's /Subtype; a subtype not listed here reads as Unknown.</summary>
+    /// <summary>The annotation's /Subtype; a subtype the program does not compare with reads as Unknown.</summary>
     public enum PdfAnnotationType
     {
         Unknown,
-        Text,
-        Link,
         FreeText,
-        Line,
-        Square,
-        Circle,
-        Polygon,
-        PolyLine,
-        Highlight,
-        Underline,
-        Squiggly,
-        StrikeOut,
         RubberStamp,
-        Caret,
-        Ink,
-        Popup,
-        FileAttachment,
-        Sound,
-        Movie,
-        Widget,
-        Screen,
-        PrinterMark,
-        TrapNet,
-        Watermark,
-        Redact
+        Ink
     }
 
     /// <summary>The line style of an annotation's border (/BS /S and its /D dash pattern).</summary>

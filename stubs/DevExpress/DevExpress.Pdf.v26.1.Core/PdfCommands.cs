@@ -1,6 +1,6 @@
 // Stand-in for DevExpress: a page's or form's content as commands. Only the two operators the
-// program reads become commands of their own: Tf (PdfSetTextFontCommand) and Do
-// (PdfPaintXObjectCommand); the other operators are kept as plain PdfCommand objects.
+// program reads become commands: Tf (PdfSetTextFontCommand) and Do (PdfPaintXObjectCommand); the
+// other operators are left out.
 using System.Collections.Generic;
 using PdfSharp.Pdf.Content.Objects;
 using Sharp = PdfSharp.Pdf;
@@ -34,8 +34,6 @@ namespace DevExpress.Pdf
                     commands.Add(new PdfSetTextFontCommand(document, Resource(resources, "/Font", resourceName)));
                 else if (op.OpCode.Name == "Do")
                     commands.Add(new PdfPaintXObjectCommand(document, Resource(resources, "/XObject", resourceName)));
-                else
-                    commands.Add(new PdfCommand(op.OpCode.Name));
             }
         }
 
@@ -59,21 +57,16 @@ namespace DevExpress.Pdf
         }
     }
 
-    public class PdfCommand
+    public abstract class PdfCommand
     {
-        internal PdfCommand(string operatorName)
+        internal PdfCommand()
         {
-            OperatorName = operatorName;
         }
-
-        /// <summary>The content operator, such as "re" or "Tj".</summary>
-        internal string OperatorName { get; }
     }
 
     public class PdfSetTextFontCommand : PdfCommand
     {
         internal PdfSetTextFontCommand(PdfDocument document, Sharp.PdfDictionary fontDictionary)
-            : base("Tf")
         {
             Font = fontDictionary != null ? document.GetFont(fontDictionary) : null;
         }
@@ -88,35 +81,20 @@ namespace DevExpress.Pdf
         readonly Sharp.PdfDictionary xObject;
 
         internal PdfPaintXObjectCommand(PdfDocument document, Sharp.PdfDictionary xObject)
-            : base("Do")
         {
             this.document = document;
             this.xObject = xObject;
         }
 
-        /// <summary>A PdfForm (one object per form) for a form XObject, a PdfXObject for any other, null when missing.</summary>
-        public PdfXObject XObject
+        /// <summary>A PdfForm (one object per form) for a form XObject; null for any other or when missing.</summary>
+        public PdfForm XObject
         {
-            get
-            {
-                if (xObject == null)
-                    return null;
-                if (SharpObjects.Name(xObject, "/Subtype") == "Form")
-                    return document.GetForm(xObject);
-                return new PdfXObject();
-            }
-        }
-    }
-
-    public class PdfXObject
-    {
-        internal PdfXObject()
-        {
+            get { return SharpObjects.Name(xObject, "/Subtype") == "Form" ? document.GetForm(xObject) : null; }
         }
     }
 
     /// <summary>A form XObject; its commands are read against its own /Resources.</summary>
-    public class PdfForm : PdfXObject
+    public class PdfForm
     {
         readonly PdfDocument document;
         readonly Sharp.PdfDictionary dictionary;

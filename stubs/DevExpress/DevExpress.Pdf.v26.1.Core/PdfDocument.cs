@@ -237,7 +237,7 @@ namespace DevExpress.Pdf
 
         string GetText(string key)
         {
-            return Info.Elements.ContainsKey(key) ? Info.Elements.GetString(key) : null;
+            return SharpObjects.Text(Info, key);
         }
 
         void SetText(string key, string value)

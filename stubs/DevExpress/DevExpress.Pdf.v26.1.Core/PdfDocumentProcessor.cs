@@ -27,7 +27,7 @@ namespace DevExpress.Pdf
             using (MemoryStream copy = new MemoryStream())
             {
                 stream.CopyTo(copy);
-                Open(copy.ToArray());
+                Open(copy.ToArray(), null);
             }
         }
 
@@ -36,40 +36,23 @@ namespace DevExpress.Pdf
             Open(File.ReadAllBytes(path), password);
         }
 
-        public void SaveDocument(string path)
-        {
-            SaveDocument(path, new PdfSaveOptions());
-        }
-
         public void SaveDocument(string path, PdfSaveOptions options)
         {
-            byte[] data = Write(options);
-            File.WriteAllBytes(path, data);
+            if (document == null)
+                throw new InvalidOperationException("No document is loaded.");
+            File.WriteAllBytes(path, PdfDocumentWriter.Write(document, options));
         }
 
-        public void CloseDocument()
+        public void Dispose()
         {
             document = null;
             facade = null;
         }
 
-        public void Dispose()
+        void Open(byte[] data, string password)
         {
-            CloseDocument();
-        }
-
-        void Open(byte[] data, string password = null)
-        {
-            PdfDocument loaded = PdfDocument.Load(data, password);
-            document = loaded;
+            document = PdfDocument.Load(data, password);
             facade = null;
-        }
-
-        byte[] Write(PdfSaveOptions options)
-        {
-            if (document == null)
-                throw new InvalidOperationException("No document is loaded.");
-            return PdfDocumentWriter.Write(document, options ?? new PdfSaveOptions());
         }
     }
 }

@@ -84,7 +84,7 @@ namespace DevExpress.Pdf
         static void WriteOutputIntents(PdfDocument document)
         {
             Sharp.PdfDocument sharp = document.SharpDocument;
-            if (Same(document.OutputIntents, PdfOutputIntent.Read(document.Catalog)))
+            if (Same(document.OutputIntents, PdfOutputIntent.Read(document.Catalog), intent => intent.Source))
                 return;
             if (document.OutputIntents.Count == 0)
             {
@@ -95,30 +95,33 @@ namespace DevExpress.Pdf
             foreach (PdfOutputIntent intent in document.OutputIntents)
             {
                 Sharp.PdfDictionary dictionary = intent.Source ?? intent.Create(sharp);
-                array.Elements.Add(dictionary.Reference != null ? (Sharp.PdfItem)dictionary.Reference : dictionary);
+                array.Elements.Add(Item(dictionary));
             }
             document.Catalog.Elements.SetValue("/OutputIntents", array);
         }
 
-        static bool Same(IList<PdfOutputIntent> intents, IList<PdfOutputIntent> read)
+        /// <summary>True when each entry is the one read from the file at the same place.</summary>
+        static bool Same<T>(IList<T> entries, IList<T> read, Func<T, Sharp.PdfDictionary> source)
         {
-            if (intents.Count != read.Count)
+            if (entries.Count != read.Count)
                 return false;
-            for (int i = 0; i < intents.Count; i++)
-                if (intents[i].Source == null || intents[i].Source != read[i].Source)
+            for (int i = 0; i < entries.Count; i++)
+                if (source(entries[i]) == null || source(entries[i]) != source(read[i]))
                     return false;
             return true;
+        }
+
+        /// <summary>A reference to the object when it is indirect, else the object itself.</summary>
+        static Sharp.PdfItem Item(Sharp.PdfDictionary dictionary)
+        {
+            return dictionary.Reference != null ? (Sharp.PdfItem)dictionary.Reference : dictionary;
         }
 
         /// <summary>Rewrites /EmbeddedFiles (one flat, sorted /Names array) and /AF when the list differs from the file's.</summary>
         static void WriteAttachments(PdfDocument document)
         {
             Sharp.PdfDocument sharp = document.SharpDocument;
-            List<PdfFileAttachment> read = PdfFileAttachment.Read(document.Catalog);
-            bool same = read.Count == document.FileAttachments.Count;
-            for (int i = 0; same && i < read.Count; i++)
-                same = document.FileAttachments[i].Source != null && document.FileAttachments[i].Source == read[i].Source;
-            if (same)
+            if (Same(document.FileAttachments, PdfFileAttachment.Read(document.Catalog), attachment => attachment.Source))
                 return;
 
             Sharp.PdfDictionary names = SharpObjects.Dictionary(document.Catalog, "/Names");
@@ -143,13 +146,13 @@ namespace DevExpress.Pdf
                 for (int n = 2; entries.ContainsKey(key); n++)
                     key = (attachment.FileName ?? string.Empty) + " (" + n + ")";
                 entries.Add(key, spec);
-                associated.Elements.Add(spec.Reference != null ? (Sharp.PdfItem)spec.Reference : spec);
+                associated.Elements.Add(Item(spec));
             }
             Sharp.PdfArray array = new Sharp.PdfArray(sharp);
             foreach (KeyValuePair<string, Sharp.PdfDictionary> entry in entries)
             {
                 array.Elements.Add(new Sharp.PdfString(entry.Key));
-                array.Elements.Add(entry.Value.Reference != null ? (Sharp.PdfItem)entry.Value.Reference : entry.Value);
+                array.Elements.Add(Item(entry.Value));
             }
             Sharp.PdfDictionary tree = new Sharp.PdfDictionary(sharp);
             tree.Elements.SetValue("/Names", array);

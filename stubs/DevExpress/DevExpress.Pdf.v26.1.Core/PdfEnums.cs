@@ -31,7 +31,6 @@ namespace DevExpress.Pdf
 
     public enum PdfCompatibility
     {
-        Pdf,
         PdfA1b,
         PdfA2b,
         PdfA3b,

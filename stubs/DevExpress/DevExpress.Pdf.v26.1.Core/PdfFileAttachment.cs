@@ -6,17 +6,10 @@ using Sharp = PdfSharp.Pdf;
 
 namespace DevExpress.Pdf
 {
-    /// <summary>The /AFRelationship of an embedded file.</summary>
+    /// <summary>The /AFRelationship of an embedded file; the program attaches files as Unspecified.</summary>
     public enum PdfAssociatedFileRelationship
     {
         Unspecified,
-        Source,
-        Data,
-        Alternative,
-        Supplement,
-        EncryptedPayload,
-        FormData,
-        Schema,
     }
 
     public class PdfFileAttachment
@@ -109,13 +102,13 @@ namespace DevExpress.Pdf
         static PdfFileAttachment FromSpec(Sharp.PdfDictionary spec, Sharp.PdfItem key)
         {
             PdfFileAttachment attachment = new PdfFileAttachment();
-            attachment.fileName = Text(spec, "/UF") ?? Text(spec, "/F");
+            attachment.fileName = SharpObjects.Text(spec, "/UF") ?? SharpObjects.Text(spec, "/F");
             if (attachment.fileName == null)
             {
                 Sharp.PdfString name = SharpObjects.Resolve(key) as Sharp.PdfString;
                 attachment.fileName = name != null ? name.Value : null;
             }
-            attachment.description = Text(spec, "/Desc");
+            attachment.description = SharpObjects.Text(spec, "/Desc");
             Sharp.PdfDictionary files = SharpObjects.Dictionary(spec, "/EF");
             Sharp.PdfDictionary file = SharpObjects.Dictionary(files, "/UF") ?? SharpObjects.Dictionary(files, "/F");
             if (file != null)
@@ -124,12 +117,9 @@ namespace DevExpress.Pdf
                 string subtype = SharpObjects.Name(file, "/Subtype");
                 attachment.mimeType = subtype != null ? DecodeName(subtype) : null;
                 Sharp.PdfDictionary parameters = SharpObjects.Dictionary(file, "/Params");
-                attachment.creationDate = SharpObjects.ParseDate(Text(parameters, "/CreationDate"));
-                attachment.modificationDate = SharpObjects.ParseDate(Text(parameters, "/ModDate"));
+                attachment.creationDate = SharpObjects.ParseDate(SharpObjects.Text(parameters, "/CreationDate"));
+                attachment.modificationDate = SharpObjects.ParseDate(SharpObjects.Text(parameters, "/ModDate"));
             }
-            string relation = SharpObjects.Name(spec, "/AFRelationship");
-            PdfAssociatedFileRelationship parsed;
-            attachment.relationship = relation != null && Enum.TryParse(relation, out parsed) ? parsed : PdfAssociatedFileRelationship.Unspecified;
             attachment.Source = spec;
             return attachment;
         }
@@ -162,11 +152,6 @@ namespace DevExpress.Pdf
             spec.Elements.SetValue("/EF", files);
             document.Internals.AddObject(spec);
             return spec;
-        }
-
-        static string Text(Sharp.PdfDictionary owner, string key)
-        {
-            return owner != null && SharpObjects.Resolve(owner.Elements[key]) is Sharp.PdfString ? owner.Elements.GetString(key) : null;
         }
 
         /// <summary>Undoes #xx escapes of a name ("application#2Fpdf" is "application/pdf").</summary>

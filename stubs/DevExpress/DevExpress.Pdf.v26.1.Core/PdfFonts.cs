@@ -221,15 +221,7 @@ namespace DevExpress.Pdf
     [Flags]
     public enum PdfFontFlags
     {
-        None = 0,
-        FixedPitch = 1,
-        Serif = 1 << 1,
-        Symbolic = 1 << 2,
-        Script = 1 << 3,
-        Nonsymbolic = 1 << 5,
         Italic = 1 << 6,
-        AllCap = 1 << 16,
-        SmallCap = 1 << 17,
         ForceBold = 1 << 18,
     }
 
@@ -238,8 +230,7 @@ namespace DevExpress.Pdf
         PdfFontDescriptor(Sharp.PdfDictionary dictionary)
         {
             Dictionary = dictionary;
-            FontFamily = SharpObjects.Resolve(dictionary.Elements["/FontFamily"]) is Sharp.PdfString
-                ? dictionary.Elements.GetString("/FontFamily") : null;
+            FontFamily = SharpObjects.Text(dictionary, "/FontFamily");
             FontWeight = (int)SharpObjects.Number(dictionary.Elements["/FontWeight"], 400);
             Flags = (PdfFontFlags)(int)SharpObjects.Number(dictionary.Elements["/Flags"], 0);
             ItalicAngle = SharpObjects.Number(dictionary.Elements["/ItalicAngle"], 0);
@@ -263,14 +254,13 @@ namespace DevExpress.Pdf
         }
     }
 
-    /// <summary>The base encoding a simple font's /Encoding names; None means the font's built-in one.</summary>
+    /// <summary>The base encoding a simple font's /Encoding names; None means the font's built-in one (or one not listed).</summary>
     public enum PdfBaseEncoding
     {
         None,
         Standard,
         WinAnsi,
         MacRoman,
-        MacExpert,
     }
 
     public class PdfSimpleFontEncoding
@@ -318,7 +308,6 @@ namespace DevExpress.Pdf
             {
                 case "WinAnsiEncoding": return PdfBaseEncoding.WinAnsi;
                 case "MacRomanEncoding": return PdfBaseEncoding.MacRoman;
-                case "MacExpertEncoding": return PdfBaseEncoding.MacExpert;
                 case "StandardEncoding": return PdfBaseEncoding.Standard;
                 default: return PdfBaseEncoding.None;
             }

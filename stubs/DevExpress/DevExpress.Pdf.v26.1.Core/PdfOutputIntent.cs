@@ -48,9 +48,7 @@ namespace DevExpress.Pdf
                 Sharp.PdfDictionary profile = SharpObjects.Dictionary(dictionary, "/DestOutputProfile");
                 PdfICCBasedColorSpace colorSpace = profile == null ? null
                     : new PdfICCBasedColorSpace((int)SharpObjects.Number(profile.Elements["/N"], 3), SharpObjects.StreamData(profile));
-                string condition = dictionary.Elements.ContainsKey("/OutputConditionIdentifier")
-                    ? dictionary.Elements.GetString("/OutputConditionIdentifier") : null;
-                intents.Add(new PdfOutputIntent(condition, colorSpace) { Source = dictionary });
+                intents.Add(new PdfOutputIntent(SharpObjects.Text(dictionary, "/OutputConditionIdentifier"), colorSpace) { Source = dictionary });
             }
             return intents;
         }

@@ -16,15 +16,10 @@ namespace DevExpress.Pdf
         /// <summary>The PDFsharp page this stands for; the annotation facade works on it.</summary>
         internal Sharp.PdfPage SharpPage { get; }
 
-        public PdfRectangle MediaBox
-        {
-            get { return Box("/MediaBox") ?? new PdfRectangle(0, 0, 612, 792); }
-        }
-
-        /// <summary>The /CropBox, or the media box when the page has none.</summary>
+        /// <summary>The /CropBox, or the /MediaBox when the page has none (US Letter when it lacks both).</summary>
         public PdfRectangle CropBox
         {
-            get { return Box("/CropBox") ?? MediaBox; }
+            get { return Box("/CropBox") ?? Box("/MediaBox") ?? new PdfRectangle(0, 0, 612, 792); }
         }
 
         /// <summary>The page's /Rotate as 0, 90, 180 or 270.</summary>

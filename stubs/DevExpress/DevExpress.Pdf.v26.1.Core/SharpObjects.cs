@@ -25,6 +25,12 @@ namespace DevExpress.Pdf
             return owner == null ? null : Resolve(owner.Elements[key]) as Sharp.PdfArray;
         }
 
+        /// <summary>A text string entry, or null.</summary>
+        internal static string Text(Sharp.PdfDictionary owner, string key)
+        {
+            return owner != null && Resolve(owner.Elements[key]) is Sharp.PdfString ? owner.Elements.GetString(key) : null;
+        }
+
         /// <summary>A name entry without its slash, or null.</summary>
         internal static string Name(Sharp.PdfDictionary owner, string key)
         {

@@ -1,6 +1,8 @@
-// Stand-in for DevExpress: text alignment and the appearance objects (DevExpress.Utils), written from the program's calls.
+// Stand-in for DevExpress: text alignment, the appearance objects and the helpers the stand-in's controls share (DevExpress.Utils), written from the program's calls.
 using System;
+using System.Collections.ObjectModel;
 using System.Drawing;
+using System.Windows.Forms;
 
 namespace DevExpress.Utils
 {
@@ -16,18 +18,13 @@ namespace DevExpress.Utils
     {
         Default,
         Top,
-        Center,
-        Bottom
+        Center
     }
 
     public enum Trimming
     {
         Default,
-        None,
-        Character,
-        Word,
         EllipsisCharacter,
-        EllipsisWord,
         EllipsisPath
     }
 
@@ -154,24 +151,18 @@ namespace DevExpress.Utils
                 return;
             HorzAlignment h = options == null || options.HAlignment == HorzAlignment.Default ? defaultH : options.HAlignment;
             VertAlignment v = options == null || options.VAlignment == VertAlignment.Default ? defaultV : options.VAlignment;
-            Trimming trimming = options == null || options.Trimming == Trimming.Default ? Trimming.EllipsisCharacter : options.Trimming;
+            Trimming trimming = options == null ? Trimming.Default : options.Trimming;
             using (var format = new StringFormat(StringFormatFlags.NoWrap))
             using (var brush = new SolidBrush(color))
             {
                 format.Alignment = h == HorzAlignment.Center ? StringAlignment.Center : h == HorzAlignment.Far ? StringAlignment.Far : StringAlignment.Near;
-                format.LineAlignment = v == VertAlignment.Top ? StringAlignment.Near : v == VertAlignment.Bottom ? StringAlignment.Far : StringAlignment.Center;
-                switch (trimming)
+                format.LineAlignment = v == VertAlignment.Top ? StringAlignment.Near : StringAlignment.Center;
+                format.Trimming = StringTrimming.EllipsisCharacter;
+                if (trimming == Trimming.EllipsisPath)
                 {
-                    case Trimming.None: format.Trimming = StringTrimming.None; break;
-                    case Trimming.Character: format.Trimming = StringTrimming.Character; break;
-                    case Trimming.Word: format.Trimming = StringTrimming.Word; break;
-                    case Trimming.EllipsisWord: format.Trimming = StringTrimming.EllipsisWord; break;
-                    case Trimming.EllipsisPath:
-                        // Cut from the middle so the start and the file name stay readable.
-                        text = ShortenPath(g, text, font, bounds.Width);
-                        format.Trimming = StringTrimming.None;
-                        break;
-                    default: format.Trimming = StringTrimming.EllipsisCharacter; break;
+                    // Cut from the middle so the start and the file name stay readable.
+                    text = ShortenPath(g, text, font, bounds.Width);
+                    format.Trimming = StringTrimming.None;
                 }
                 g.DrawString(text, font, brush, bounds, format);
             }
@@ -198,6 +189,109 @@ namespace DevExpress.Utils
                     return candidate;
             }
             return "..." + tail;
+        }
+    }
+
+    /// <summary>
+    /// The mouse state of a control the stand-in paints itself: whether the mouse is over it (and
+    /// over which of its parts), and whether the left button was pressed on it (which also gives it
+    /// the focus when it can take it). The control repaints when that changes, and when its focus,
+    /// enabled state or text changes.
+    /// </summary>
+    internal sealed class PaintState
+    {
+        readonly Control control;
+
+        /// <param name="partAt">The part at a point, or null when the control has no parts.</param>
+        internal PaintState(Control control, Func<Point, int> partAt)
+        {
+            this.control = control;
+            HotPart = -1;
+            EventHandler repaint = (s, e) => control.Invalidate();
+            control.GotFocus += repaint;
+            control.LostFocus += repaint;
+            control.EnabledChanged += repaint;
+            control.TextChanged += repaint;
+            control.MouseEnter += (s, e) => Set(true, Pressed, HotPart);
+            control.MouseMove += (s, e) => Set(true, Pressed, partAt == null ? -1 : partAt(e.Location));
+            control.MouseLeave += (s, e) => Set(false, false, -1);
+            control.MouseUp += (s, e) => Set(Hot, false, HotPart);
+            control.MouseDown += (s, e) =>
+            {
+                if (e.Button != MouseButtons.Left)
+                    return;
+                if (control.CanSelect)
+                    control.Focus();
+                Set(Hot, true, HotPart);
+            };
+        }
+
+        internal bool Hot { get; private set; }
+        internal bool Pressed { get; private set; }
+        /// <summary>The part under the mouse, or -1.</summary>
+        internal int HotPart { get; private set; }
+
+        void Set(bool hot, bool pressed, int hotPart)
+        {
+            if (hot == Hot && pressed == Pressed && hotPart == HotPart)
+                return;
+            Hot = hot;
+            Pressed = pressed;
+            HotPart = hotPart;
+            control.Invalidate();
+        }
+    }
+
+    /// <summary>A list that tells its owner when items come, go or change (Hook passes on an item's own change notice).</summary>
+    public class NotifyingCollection<T> : Collection<T> where T : class
+    {
+        internal event EventHandler Changed;
+
+        protected virtual void Hook(T item, EventHandler changed)
+        {
+        }
+
+        protected virtual void Unhook(T item, EventHandler changed)
+        {
+        }
+
+        void OnChanged(object sender, EventArgs e)
+        {
+            Changed?.Invoke(this, EventArgs.Empty);
+        }
+
+        protected override void InsertItem(int index, T item)
+        {
+            if (item == null)
+                throw new ArgumentNullException(nameof(item));
+            base.InsertItem(index, item);
+            Hook(item, OnChanged);
+            OnChanged(this, EventArgs.Empty);
+        }
+
+        protected override void SetItem(int index, T item)
+        {
+            if (item == null)
+                throw new ArgumentNullException(nameof(item));
+            Unhook(this[index], OnChanged);
+            base.SetItem(index, item);
+            Hook(item, OnChanged);
+            OnChanged(this, EventArgs.Empty);
+        }
+
+        protected override void RemoveItem(int index)
+        {
+            Unhook(this[index], OnChanged);
+            base.RemoveItem(index);
+            OnChanged(this, EventArgs.Empty);
+        }
+
+        protected override void ClearItems()
+        {
+            foreach (T item in this)
+                Unhook(item, OnChanged);
+            base.ClearItems();
+            OnChanged(this, EventArgs.Empty);
         }
     }
 }

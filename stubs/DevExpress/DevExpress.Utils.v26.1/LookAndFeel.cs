@@ -7,20 +7,17 @@ namespace DevExpress.LookAndFeel
     public class UserLookAndFeel
     {
         static readonly UserLookAndFeel defaultLookAndFeel = new UserLookAndFeel();
-        string skinName = "DevExpress Style";
 
         public static UserLookAndFeel Default { get { return defaultLookAndFeel; } }
 
-        public string SkinName { get { return skinName; } }
+        public string SkinName { get { return Skinning.Current.SkinName; } }
 
         /// <summary>Makes the named registered skin the active one; an unknown name is ignored.</summary>
         public void SetSkinStyle(string skinName)
         {
-            SkinContainer skin = SkinManager.Default.Skins[skinName];
-            if (skin == null)
-                return;
-            this.skinName = skin.SkinName;
-            Skinning.Current = skin;
+            SkinContainer skin = SkinManager.Default.Find(skinName);
+            if (skin != null)
+                Skinning.Current = skin;
         }
     }
 

@@ -1,8 +1,8 @@
 // Stand-in for DevExpress: the registered skins (DevExpress.Skins), written from the program's calls.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 
 namespace DevExpress.Skins
@@ -50,38 +50,10 @@ namespace DevExpress.Skins
         }
     }
 
-    public sealed class SkinContainerCollection : IEnumerable<SkinContainer>
-    {
-        readonly List<SkinContainer> skins = new List<SkinContainer>();
-
-        public int Count { get { return skins.Count; } }
-
-        /// <summary>The skin of that name (case ignored), or null.</summary>
-        public SkinContainer this[string skinName]
-        {
-            get { return skins.Find(s => string.Equals(s.SkinName, skinName, StringComparison.OrdinalIgnoreCase)); }
-        }
-
-        internal void Add(SkinContainer skin)
-        {
-            skins.Add(skin);
-        }
-
-        public IEnumerator<SkinContainer> GetEnumerator()
-        {
-            return skins.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
-        }
-    }
-
     public sealed class SkinManager
     {
         static readonly SkinManager defaultManager = new SkinManager();
-        readonly SkinContainerCollection skins = new SkinContainerCollection();
+        readonly List<SkinContainer> skins = new List<SkinContainer>();
 
         SkinManager()
         {
@@ -94,14 +66,17 @@ namespace DevExpress.Skins
 
         public static SkinManager Default { get { return defaultManager; } }
 
-        public SkinContainerCollection Skins { get { return skins; } }
+        public IEnumerable<SkinContainer> Skins { get { return skins; } }
 
-        internal static bool FormSkinsEnabled { get; private set; }
-
-        /// <summary>Lets XtraForm take the skin's colours (the stand-in has no skinned title bar to draw).</summary>
+        /// <summary>The stand-in draws no title bars, and its forms take the skin's colours either way: nothing to do.</summary>
         public static void EnableFormSkins()
         {
-            FormSkinsEnabled = true;
+        }
+
+        /// <summary>The registered skin of that name (case ignored), or null.</summary>
+        internal SkinContainer Find(string skinName)
+        {
+            return skins.Find(s => string.Equals(s.SkinName, skinName, StringComparison.OrdinalIgnoreCase));
         }
     }
 
@@ -112,17 +87,11 @@ namespace DevExpress.Skins
 
         internal static event EventHandler Changed;
 
+        /// <summary>The skin last chosen, else the first registered one.</summary>
         internal static SkinContainer Current
         {
-            get { return current ?? SkinManager.Default.Skins[DevExpress.LookAndFeel.UserLookAndFeel.Default.SkinName] ?? First(); }
+            get { return current ?? SkinManager.Default.Skins.First(); }
             set { current = value; }
-        }
-
-        static SkinContainer First()
-        {
-            foreach (SkinContainer skin in SkinManager.Default.Skins)
-                return skin;
-            return null;
         }
 
         internal static void RaiseChanged()

@@ -12,19 +12,17 @@ namespace DevExpress.XtraTab
     {
         public PageAppearance()
         {
-            Header = new AppearanceObject();
             HeaderActive = new AppearanceObject();
             PageClient = new AppearanceObject();
         }
 
-        public AppearanceObject Header { get; }
         public AppearanceObject HeaderActive { get; }
         public AppearanceObject PageClient { get; }
     }
 
     /// <summary>
     /// A Windows Forms tab control drawn in the skin's colours; AppearancePage colours whose Use
-    /// flags are set replace them (PageClient on the pages, Header and HeaderActive on the tabs).
+    /// flags are set replace them (PageClient on the pages, HeaderActive on the selected tab).
     /// </summary>
     public class XtraTabControl : TabControl
     {
@@ -32,7 +30,6 @@ namespace DevExpress.XtraTab
         {
             DrawMode = TabDrawMode.OwnerDrawFixed;
             AppearancePage = new PageAppearance();
-            AppearancePage.Header.Changed += (s, e) => Invalidate();
             AppearancePage.HeaderActive.Changed += (s, e) => Invalidate();
             AppearancePage.PageClient.Changed += (s, e) => ApplyPageColors();
             Skinning.Attach(this, ApplyPageColors);
@@ -63,12 +60,13 @@ namespace DevExpress.XtraTab
             if (e.Index < 0 || e.Index >= TabPages.Count)
                 return;
             SkinContainer skin = Skinning.Current;
-            AppearanceObject appearance = e.Index == SelectedIndex ? AppearancePage.HeaderActive : AppearancePage.Header;
-            Color back = appearance.GetBackColor(e.Index == SelectedIndex ? skin.Window : skin.Header);
-            Color fore = appearance.GetForeColor(skin.WindowText);
+            bool active = e.Index == SelectedIndex;
+            AppearanceObject appearance = AppearancePage.HeaderActive;
+            Color back = active ? appearance.GetBackColor(skin.Window) : skin.Header;
+            Color fore = active ? appearance.GetForeColor(skin.WindowText) : skin.WindowText;
             using (var brush = new SolidBrush(back))
                 e.Graphics.FillRectangle(brush, e.Bounds);
-            TextRenderer.DrawText(e.Graphics, TabPages[e.Index].Text, appearance.GetFont(Font), e.Bounds, fore,
+            TextRenderer.DrawText(e.Graphics, TabPages[e.Index].Text, active ? appearance.GetFont(Font) : Font, e.Bounds, fore,
                 TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis);
         }
     }

@@ -59,19 +59,11 @@ namespace DevExpress.XtraPdfViewer
 
         static string VersionText(PdfFileVersion version)
         {
-            switch (version)
+            if (version == PdfFileVersion.Unknown)
             {
-                case PdfFileVersion.Pdf_1_0: return "1.0";
-                case PdfFileVersion.Pdf_1_1: return "1.1";
-                case PdfFileVersion.Pdf_1_2: return "1.2";
-                case PdfFileVersion.Pdf_1_3: return "1.3";
-                case PdfFileVersion.Pdf_1_4: return "1.4";
-                case PdfFileVersion.Pdf_1_5: return "1.5";
-                case PdfFileVersion.Pdf_1_6: return "1.6";
-                case PdfFileVersion.Pdf_1_7: return "1.7";
-                case PdfFileVersion.Pdf_2_0: return "2.0";
-                default: return string.Empty;
+                return string.Empty;
             }
+            return version == PdfFileVersion.Pdf_2_0 ? "2.0" : "1." + (version - PdfFileVersion.Pdf_1_0);
         }
     }
 }

@@ -59,11 +59,6 @@ namespace DevExpress.XtraPdfViewer
         }
 
         /// <summary>The width a vertical scroll bar takes.</summary>
-        internal int VerticalBarWidth
-        {
-            get { return verticalBar.Width; }
-        }
-
         Point ScrollOffset
         {
             get { return new Point(showHorizontal ? horizontalBar.Value : 0, showVertical ? verticalBar.Value : 0); }
@@ -80,7 +75,7 @@ namespace DevExpress.XtraPdfViewer
             int height = PageGap;
             foreach (PdfPage page in viewer.DocumentPages)
             {
-                PageLayout layout = new PageLayout(PdfViewer.VisibleBox(page), page.Rotate, scale);
+                PageLayout layout = new PageLayout(page.CropBox, page.Rotate, scale);
                 layout.Top = height;
                 pages.Add(layout);
                 height += layout.Size.Height + PageGap;
@@ -249,7 +244,7 @@ namespace DevExpress.XtraPdfViewer
         protected override void OnResize(EventArgs e)
         {
             base.OnResize(e);
-            viewer.OnSurfaceResized();
+            UpdateLayout();
         }
 
         protected override void OnHandleCreated(EventArgs e)

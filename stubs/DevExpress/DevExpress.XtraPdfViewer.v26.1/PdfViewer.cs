@@ -85,9 +85,9 @@ namespace DevExpress.XtraPdfViewer
             set
             {
                 zoomMode = value;
-                if (value != PdfZoomMode.Custom)
+                if (value == PdfZoomMode.ActualSize)
                 {
-                    ZoomAbout(ZoomForMode(), Point.Empty);
+                    ZoomAbout(100f, Point.Empty);
                 }
             }
         }
@@ -159,9 +159,9 @@ namespace DevExpress.XtraPdfViewer
             navigationPane.Visible = true;
             navigationPane.Attachments.Clear();
             navigationPane.Attachments.EnsureAttachments();
-            if (zoomMode != PdfZoomMode.Custom)
+            if (zoomMode == PdfZoomMode.ActualSize)
             {
-                zoomFactor = ZoomForMode();
+                zoomFactor = 100f;
             }
             surface.UpdateLayout();
             surface.ScrollToPage(1);
@@ -196,7 +196,7 @@ namespace DevExpress.XtraPdfViewer
             {
                 throw new InvalidOperationException("No document is open.");
             }
-            processor.SaveDocument(path);
+            processor.SaveDocument(path, new PdfSaveOptions());
             DocumentFilePath = Path.GetFullPath(path);
             documentProperties = new PdfDocumentProperties(DocumentFilePath, processor.Document);
         }
@@ -213,7 +213,7 @@ namespace DevExpress.XtraPdfViewer
             {
                 throw new ArgumentOutOfRangeException("pageNumber");
             }
-            return new PdfPageInfo(VisibleBox(processor.Document.Pages[pageNumber - 1]));
+            return new PdfPageInfo(processor.Document.Pages[pageNumber - 1].CropBox);
         }
 
         /// <summary>
@@ -253,12 +253,6 @@ namespace DevExpress.XtraPdfViewer
             services.Remove(serviceType);
         }
 
-        /// <summary>The page's crop box, or its media box when it has none.</summary>
-        internal static PdfRectangle VisibleBox(PdfPage page)
-        {
-            return page.CropBox ?? page.MediaBox;
-        }
-
         /// <summary>
         /// Sets the zoom factor, keeping the document point under the given point of the page
         /// surface where it was.
@@ -280,28 +274,6 @@ namespace DevExpress.XtraPdfViewer
             ZoomChanged?.Invoke(this, new PdfZoomChangedEventArgs());
         }
 
-        float ZoomForMode()
-        {
-            double widest = 0;
-            double tallest = 0;
-            foreach (PdfPage page in DocumentPages)
-            {
-                PdfRectangle box = VisibleBox(page);
-                bool turned = page.Rotate == 90 || page.Rotate == 270;
-                widest = Math.Max(widest, turned ? box.Height : box.Width);
-                tallest = Math.Max(tallest, turned ? box.Width : box.Height);
-            }
-            if (zoomMode == PdfZoomMode.ActualSize || widest <= 0 || tallest <= 0)
-            {
-                return zoomMode == PdfZoomMode.Custom ? zoomFactor : 100f;
-            }
-            // A margin of 10 pixels is kept on each side, and room for the vertical scroll bar.
-            double width = (surface.ClientSize.Width - surface.VerticalBarWidth - 20) / (widest * PixelsPerPointAt100);
-            double height = (surface.ClientSize.Height - 20) / (tallest * PixelsPerPointAt100);
-            double fit = zoomMode == PdfZoomMode.FitToWidth ? width : Math.Min(width, height);
-            return (float)Math.Max(MinZoom, Math.Min(MaxZoom, fit * 100));
-        }
-
         void SetCurrentPage(int page)
         {
             if (page == currentPageNumber)
@@ -319,20 +291,6 @@ namespace DevExpress.XtraPdfViewer
             {
                 SetCurrentPage(Math.Max(1, surface.MostVisiblePage()));
             }
-        }
-
-        internal void OnSurfaceResized()
-        {
-            if (IsDocumentOpened && zoomMode != PdfZoomMode.Custom && zoomMode != PdfZoomMode.ActualSize)
-            {
-                float fit = ZoomForMode();
-                if (fit != zoomFactor)
-                {
-                    ZoomAbout(fit, Point.Empty);
-                    return;
-                }
-            }
-            surface.UpdateLayout();
         }
 
         /// <summary>Invalidating the viewer repaints the pages, with the annotations read again.</summary>

@@ -7,9 +7,5 @@ namespace DevExpress.XtraPdfViewer
         Custom,
         /// <summary>100 %.</summary>
         ActualSize,
-        /// <summary>The widest page fills the width of the view.</summary>
-        FitToWidth,
-        /// <summary>The largest page fits the view whole.</summary>
-        FitToVisible,
     }
 }

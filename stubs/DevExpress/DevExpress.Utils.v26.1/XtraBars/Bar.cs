@@ -9,13 +9,9 @@ namespace DevExpress.XtraBars
     /// <summary>A strip docked at the top of its parent that shows its item links as small buttons, left to right.</summary>
     public class Bar : Control
     {
-        public Bar() : this(null)
-        {
-        }
-
+        /// <summary>The manager is not needed by the stand-in's bar.</summary>
         public Bar(BarManager manager)
         {
-            Manager = manager;
             SetStyle(ControlStyles.UserPaint | ControlStyles.AllPaintingInWmPaint | ControlStyles.ResizeRedraw, true);
             SetStyle(ControlStyles.Selectable, false);
             TabStop = false;
@@ -26,15 +22,12 @@ namespace DevExpress.XtraBars
             Skinning.Attach(this, () => { BackColor = Skinning.Current.Header; Invalidate(true); });
         }
 
-        public BarManager Manager { get; }
         public BarItemLinkCollection ItemLinks { get; }
 
-        /// <summary>Shows the item at the end of the bar (registering it with the manager).</summary>
-        public BarItemLink AddItem(BarItem item)
+        /// <summary>Shows the item at the end of the bar.</summary>
+        public void AddItem(BarButtonItem item)
         {
-            if (Manager != null)
-                Manager.Items.Add(item);
-            return ItemLinks.Add(item);
+            ItemLinks.Add(item);
         }
 
         /// <summary>Creates the buttons of new links and lays them out now, so each link's Bounds is current.</summary>

@@ -4,7 +4,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using DevExpress.Skins;
 using DevExpress.XtraBars.Ribbon;
-using DevExpress.XtraEditors.Controls;
+using DevExpress.XtraEditors;
 
 namespace DevExpress.XtraBars
 {
@@ -13,51 +13,27 @@ namespace DevExpress.XtraBars
     /// Size in a borderless form owned by the window of that button; the form keeps its size while
     /// open. A click elsewhere in that window, on the owning button, or Escape closes it.
     /// </summary>
-    public class PopupControlContainer : Control
+    public class PopupControlContainer : PanelControl
     {
-        BorderStyles borderStyle;
         PopupHost host;
         Control ownerButton;
         OutsideClickFilter filter;
 
         public PopupControlContainer()
         {
-            SetStyle(ControlStyles.ResizeRedraw, true);
             Visible = false;
-            Size = new Size(200, 150);
-            Skinning.Attach(this, ApplySkin);
         }
 
         /// <summary>Raised before the pop-up shows, so its content can be prepared and sized.</summary>
         public event EventHandler BeforePopup;
-        public event EventHandler CloseUp;
 
-        /// <summary>The ribbon whose window owns the pop-up when ShowPopup is called directly.</summary>
+        // The stand-in's pop-up opens only under its button, in that button's window, and has
+        // neither a close button nor a size grip; these are kept for the caller only.
         public RibbonControl Ribbon { get; set; }
-
-        public BorderStyles BorderStyle
-        {
-            get { return borderStyle; }
-            set { borderStyle = value; Invalidate(); }
-        }
-
-        // The stand-in's pop-up has neither; both are kept for the caller only.
         public bool ShowCloseButton { get; set; }
         public bool ShowSizeGrip { get; set; }
 
-        public bool IsPopupOpen { get { return host != null && host.Visible; } }
-
-        /// <summary>Shows the pop-up with its top-left corner at the screen point.</summary>
-        public void ShowPopup(Point screenPoint)
-        {
-            Form owner = Ribbon != null ? Ribbon.FindForm() : null;
-            Show(screenPoint, null, owner ?? Form.ActiveForm);
-        }
-
-        internal void ShowUnder(Control button)
-        {
-            Show(button.PointToScreen(new Point(0, button.Height)), button, button.FindForm());
-        }
+        bool IsPopupOpen { get { return host != null && host.Visible; } }
 
         public void HidePopup()
         {
@@ -71,7 +47,6 @@ namespace DevExpress.XtraBars
             Form owner = host.Owner;
             host.Hide();
             ownerButton = null;
-            CloseUp?.Invoke(this, EventArgs.Empty);
             if (owner != null && owner.Visible)
             {
                 owner.Activate();
@@ -82,8 +57,11 @@ namespace DevExpress.XtraBars
             }
         }
 
-        void Show(Point screenPoint, Control button, Form owner)
+        /// <summary>Shows the pop-up under the button (above it when there is no room below).</summary>
+        internal void ShowUnder(Control button)
         {
+            Point screenPoint = button.PointToScreen(new Point(0, button.Height));
+            Form owner = button.FindForm();
             if (IsPopupOpen)
                 HidePopup();
             BeforePopup?.Invoke(this, EventArgs.Empty);
@@ -103,30 +81,13 @@ namespace DevExpress.XtraBars
             int x = Math.Max(area.Left, Math.Min(screenPoint.X, area.Right - host.Width));
             int y = screenPoint.Y;
             if (y + host.Height > area.Bottom)
-                y = button != null ? button.PointToScreen(Point.Empty).Y - host.Height : area.Bottom - host.Height;
+                y = button.PointToScreen(Point.Empty).Y - host.Height;
             host.Location = new Point(x, Math.Max(area.Top, y));
             if (host.Owner != owner && owner != host)
                 host.Owner = owner;
             host.Show();
             filter = new OutsideClickFilter(this);
             Application.AddMessageFilter(filter);
-        }
-
-        void ApplySkin()
-        {
-            BackColor = Skinning.Current.Window;
-            ForeColor = Skinning.Current.WindowText;
-            if (host != null)
-                host.BackColor = Skinning.Current.Border;
-            Invalidate(true);
-        }
-
-        protected override void OnPaint(PaintEventArgs e)
-        {
-            base.OnPaint(e);
-            if (borderStyle != BorderStyles.NoBorder)
-                using (var pen = new Pen(Skinning.Current.Border))
-                    e.Graphics.DrawRectangle(pen, 0, 0, Width - 1, Height - 1);
         }
 
         protected override void Dispose(bool disposing)
@@ -161,7 +122,7 @@ namespace DevExpress.XtraBars
                 ShowInTaskbar = false;
                 StartPosition = FormStartPosition.Manual;
                 KeyPreview = true;
-                BackColor = Skinning.Current.Border;
+                Skinning.Attach(this, () => BackColor = Skinning.Current.Border);
             }
 
             protected override void OnKeyDown(KeyEventArgs e)

@@ -7,7 +7,7 @@ using DevExpress.XtraEditors.Repository;
 
 namespace DevExpress.XtraEditors
 {
-    /// <summary>Base of the editors: a value (EditValue) and the event raised when it changes.</summary>
+    /// <summary>Base of the editors: the event raised when the edited value changes.</summary>
     public abstract class BaseEdit : Control
     {
         protected BaseEdit()
@@ -17,8 +17,6 @@ namespace DevExpress.XtraEditors
         }
 
         public event EventHandler EditValueChanged;
-
-        public abstract object EditValue { get; set; }
 
         protected void RaiseEditValueChanged()
         {
@@ -86,12 +84,6 @@ namespace DevExpress.XtraEditors
             set { Inner.Text = value; }
         }
 
-        public override object EditValue
-        {
-            get { return Inner.Text; }
-            set { Inner.Text = value == null ? string.Empty : value.ToString(); }
-        }
-
         /// <summary>The size the editor needs for one line of text.</summary>
         public Size CalcBestSize()
         {
@@ -119,12 +111,6 @@ namespace DevExpress.XtraEditors
         {
             get { return Inner.Text; }
             set { Inner.Text = value; }
-        }
-
-        public override object EditValue
-        {
-            get { return Inner.Checked; }
-            set { Inner.Checked = value is bool && (bool)value; }
         }
 
         protected override void ApplySkin()
@@ -159,12 +145,6 @@ namespace DevExpress.XtraEditors
         {
             get { return Inner.Value; }
             set { Inner.Value = Fit(value); }
-        }
-
-        public override object EditValue
-        {
-            get { return Inner.Value; }
-            set { Value = value == null ? 0m : Convert.ToDecimal(value); }
         }
 
         decimal Fit(decimal value)
@@ -217,7 +197,7 @@ namespace DevExpress.XtraEditors
             set { Inner.Text = value; }
         }
 
-        public override object EditValue
+        public object EditValue
         {
             get { return Inner.Text; }
             set { Inner.Text = value as string ?? string.Empty; }
@@ -247,12 +227,6 @@ namespace DevExpress.XtraEditors
         {
             get { return Inner.Value; }
             set { Inner.Value = Math.Max(Inner.Minimum, Math.Min(Inner.Maximum, value)); }
-        }
-
-        public override object EditValue
-        {
-            get { return Inner.Value; }
-            set { Value = value == null ? 0 : Convert.ToInt32(value); }
         }
 
         void ApplyProperties()
@@ -296,7 +270,7 @@ namespace DevExpress.XtraEditors
 
         public RepositoryItemImageComboBox Properties { get; }
 
-        public override object EditValue
+        public object EditValue
         {
             get
             {

@@ -1,15 +1,11 @@
 // Stand-in for DevExpress: editor enums and combo items (DevExpress.XtraEditors.Controls), written from the program's calls.
-using System;
-using System.Collections.ObjectModel;
 
 namespace DevExpress.XtraEditors.Controls
 {
     public enum BorderStyles
     {
         Default,
-        NoBorder,
-        Simple,
-        Flat
+        NoBorder
     }
 
     public enum PaintStyles
@@ -21,8 +17,7 @@ namespace DevExpress.XtraEditors.Controls
     public enum TextEditStyles
     {
         Standard,
-        DisableTextEditor,
-        HideTextEditor
+        DisableTextEditor
     }
 
     /// <summary>An item of an ImageComboBoxEdit: its text, its value (the editor's EditValue) and its picture.</summary>
@@ -35,42 +30,13 @@ namespace DevExpress.XtraEditors.Controls
             ImageIndex = imageIndex;
         }
 
-        public string Description { get; set; }
-        public object Value { get; set; }
-        public int ImageIndex { get; set; }
+        public string Description { get; }
+        public object Value { get; }
+        public int ImageIndex { get; }
 
         public override string ToString()
         {
             return Description ?? string.Empty;
-        }
-    }
-
-    public class ImageComboBoxItemCollection : Collection<ImageComboBoxItem>
-    {
-        internal event EventHandler Changed;
-
-        protected override void InsertItem(int index, ImageComboBoxItem item)
-        {
-            base.InsertItem(index, item);
-            Changed?.Invoke(this, EventArgs.Empty);
-        }
-
-        protected override void SetItem(int index, ImageComboBoxItem item)
-        {
-            base.SetItem(index, item);
-            Changed?.Invoke(this, EventArgs.Empty);
-        }
-
-        protected override void RemoveItem(int index)
-        {
-            base.RemoveItem(index);
-            Changed?.Invoke(this, EventArgs.Empty);
-        }
-
-        protected override void ClearItems()
-        {
-            base.ClearItems();
-            Changed?.Invoke(this, EventArgs.Empty);
         }
     }
 }

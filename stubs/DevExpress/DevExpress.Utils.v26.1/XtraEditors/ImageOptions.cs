@@ -46,8 +46,6 @@ namespace DevExpress.Utils
             Changed?.Invoke(this, EventArgs.Empty);
         }
 
-        internal bool HasImage { get { return image != null || svgImage != null; } }
-
         /// <summary>The SVG image at size x size, else the bitmap (never larger than size); null when there is none.</summary>
         internal Image GetImage(int size)
         {
@@ -82,15 +80,8 @@ namespace DevExpress.XtraEditors
     public enum ImageLocation
     {
         Default,
-        TopLeft,
-        TopCenter,
-        TopRight,
         MiddleLeft,
-        MiddleCenter,
-        MiddleRight,
-        BottomLeft,
-        BottomCenter,
-        BottomRight
+        MiddleCenter
     }
 
     public class SimpleButtonImageOptions : DevExpress.Utils.ImageOptionsBase

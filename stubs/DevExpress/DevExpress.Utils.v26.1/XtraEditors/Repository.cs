@@ -1,6 +1,7 @@
 // Stand-in for DevExpress: the editors' Properties objects and item events (DevExpress.XtraEditors.Repository), written from the program's calls.
 using System;
 using System.ComponentModel;
+using DevExpress.Utils;
 using DevExpress.XtraEditors.Controls;
 
 namespace DevExpress.XtraEditors.Repository
@@ -154,15 +155,14 @@ namespace DevExpress.XtraEditors.Repository
     public class RepositoryItemImageComboBox : RepositoryItem
     {
         System.Windows.Forms.ImageList smallImages;
-        TextEditStyles textEditStyle;
 
         public RepositoryItemImageComboBox()
         {
-            Items = new ImageComboBoxItemCollection();
+            Items = new NotifyingCollection<ImageComboBoxItem>();
             Items.Changed += (s, e) => OnPropertiesChanged();
         }
 
-        public ImageComboBoxItemCollection Items { get; }
+        public NotifyingCollection<ImageComboBoxItem> Items { get; }
 
         public System.Windows.Forms.ImageList SmallImages
         {
@@ -170,15 +170,7 @@ namespace DevExpress.XtraEditors.Repository
             set { smallImages = value; OnPropertiesChanged(); }
         }
 
-        /// <summary>The stand-in's list never takes typed text, whatever the style.</summary>
-        public TextEditStyles TextEditStyle
-        {
-            get { return textEditStyle; }
-            set { textEditStyle = value; OnPropertiesChanged(); }
-        }
-    }
-
-    public class RepositoryItemRatingControl : RepositoryItem
-    {
+        /// <summary>The stand-in's list never takes typed text, whatever the style; kept for the caller only.</summary>
+        public TextEditStyles TextEditStyle { get; set; }
     }
 }

@@ -18,10 +18,6 @@ namespace DevExpress.Pdf.Drawing
 
         readonly Dictionary<string, Image> icons = new Dictionary<string, Image>(StringComparer.OrdinalIgnoreCase);
 
-        public Win32IconService()
-        {
-        }
-
         /// <summary>The icon for a file name or path.</summary>
         public Image GetIcon(string fileName)
         {
