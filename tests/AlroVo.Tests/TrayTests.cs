@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Windows.Forms;
 using AlroVo.Properties;
 using AlroVo.Tray;
@@ -31,6 +32,9 @@ namespace AlroVo.Tests
                 }
                 finally
                 {
+                    // The update check the window started on showing is over once the server has
+                    // answered it (1.0.0.0 is not newer); till then it could reach the next test.
+                    DialogAnswerer.PumpUntil(() => server.Requests.Any(), 20000);
                     settings.Dispose();
                     main.Close();
                     main.Dispose();
