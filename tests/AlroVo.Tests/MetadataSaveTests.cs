@@ -77,6 +77,31 @@ namespace AlroVo.Tests
         }
 
         [Fact]
+        public void AFailedSaveLeavesTheEditedDocumentInTheViewer()
+        {
+            string input = TestPdf.Create(TestPdf.TempPath(), 2, "Report");
+            string output = Path.Combine(Path.GetDirectoryName(input), "out.pdf");
+            PdfViewer viewer = TestPdf.OpenInViewer(input);
+            try
+            {
+                viewer.GetDocumentFacade().Pages[1].AddFreeTextAnnotation(new PdfRectangle(100, 500, 300, 540), "Unsaved note");
+
+                // Another program holds the destination open, so it cannot be written.
+                using (new FileStream(output, FileMode.Create, FileAccess.ReadWrite, FileShare.None))
+                {
+                    Assert.ThrowsAny<IOException>(() => PdfMetadataHelper.SaveWithMetadata(viewer, output, Edited(PdfStandard.Normal, "1.7"), PdfStandard.Normal));
+                }
+
+                Assert.True(viewer.IsDocumentOpened);
+                Assert.Equal("Unsaved note", viewer.GetDocumentFacade().Pages[1].Annotations.Single().Contents);
+            }
+            finally
+            {
+                viewer.FindForm().Dispose();
+            }
+        }
+
+        [Fact]
         public void GoingBackToNormalPdfRemovesThePdfAMarking()
         {
             string input = TestPdf.Create(TestPdf.TempPath(), 1, "Archive");

@@ -1,5 +1,9 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using AlroVo.Helpers;
+using AlroVo.Models;
 using AlroVo.Properties;
 using Xunit;
 
@@ -53,6 +57,24 @@ namespace AlroVo.Tests
                 Assert.Equal(offeredToUser ? 1 : 0, server.Requests.Count(r => r.StartsWith("GET versiondata.xml")));
                 Assert.Equal(offeredToUser ? offered : null, shown);
                 Assert.DoesNotContain("Update check failed", appData.Log);
+            }
+        }
+
+        [Fact]
+        public void TheVersionListIsReadFromTheProgramsAppDataFolder()
+        {
+            string folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "App_Data");
+            Directory.CreateDirectory(folder);
+            try
+            {
+                XmlHelper.WriteXML(new List<VersionHistory> { new VersionHistory { Version = new Models.Version { Major = 1, Minor = 1 }, Revision = new Revision(), IsActive = true } },
+                    Path.Combine(folder, "versiondata.xml"));
+
+                Assert.Equal(1, XmlHelper.Deserialize().Single().Version.Minor);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
             }
         }
 

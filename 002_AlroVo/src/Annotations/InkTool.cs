@@ -163,7 +163,9 @@ namespace AlroVo.Annotations
                 case WM_RBUTTONDOWN:
                 case WM_MBUTTONDOWN:
                     // A fresh button press means the awaited button-up will not come as expected,
-                    // so it is no longer waited for.
+                    // so it is no longer waited for; a hook kept after Stop only for it is removed.
+                    if (pendingButtonUp != 0)
+                        Defer(delegate { if (viewer == null) RemoveHook(); });
                     pendingButtonUp = 0;
                     break;
             }

@@ -74,7 +74,8 @@ namespace AlroVo.Annotations {
 
         protected static TrackBarControl CreateTrackBar(int minimum, int maximum, int step) {
             // Same height as a text editor so the rows line up
-            return new TrackBarControl { Properties = { Minimum = minimum, Maximum = maximum, SmallChange = step, LargeChange = step, TickStyle = TickStyle.None, ShowValueToolTip = true, AutoSize = false }, Height = new TextEdit().CalcBestSize().Height };
+            using(TextEdit measure = new TextEdit())
+                return new TrackBarControl { Properties = { Minimum = minimum, Maximum = maximum, SmallChange = step, LargeChange = step, TickStyle = TickStyle.None, ShowValueToolTip = true, AutoSize = false }, Height = measure.CalcBestSize().Height };
         }
 
         protected static LabelControl CreateValueLabel(string widestText) {

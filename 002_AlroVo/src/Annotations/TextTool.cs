@@ -157,6 +157,9 @@ namespace AlroVo.Annotations
                 case WM_LBUTTONDOWN:
                 case WM_RBUTTONDOWN:
                 case WM_MBUTTONDOWN:
+                    // The awaited button-up will not come; a hook kept after the end only for it is removed.
+                    if (pendingButtonUp != 0)
+                        Defer(delegate { if (viewer == null) RemoveHook(); });
                     pendingButtonUp = 0;
                     break;
             }

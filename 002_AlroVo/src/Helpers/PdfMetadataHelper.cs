@@ -201,10 +201,22 @@ namespace AlroVo.Helpers
 
                 RestorePage(viewer, page);
             }
+            catch
+            {
+                // When the save fails after the viewer closed the document, the temporary copy
+                // with the edits is shown again and kept, so the edits are not lost.
+                if (!viewer.IsDocumentOpened && File.Exists(saved))
+                {
+                    viewer.LoadDocument(saved);
+                    saved = null;
+                }
+                throw;
+            }
             finally
             {
-                // The finally block deletes the temporary files even when the save throws; only
-                // IOException is ignored, so cleanup never hides the original failure.
+                // The finally block deletes the temporary files even when the save throws, except
+                // the copy given back to the viewer; only IOException is ignored, so cleanup never
+                // hides the original failure.
                 foreach (string item in new[] { saved, converted })
                 {
                     if (item == null) continue;

@@ -45,8 +45,9 @@ namespace AlroVo.Helpers
                 if (!IsNewerVersion(updateCheckData.LatestVersion))
                     return new List<VersionHistory>();
 
-                var wc = new WebClient();
-                byte[] data = wc.DownloadData(updateCheckData.VersionInfoUrl);
+                byte[] data;
+                using (var wc = new WebClient())
+                    data = wc.DownloadData(updateCheckData.VersionInfoUrl);
                 tempFile = Path.GetTempFileName();
                 File.WriteAllBytes(tempFile, data);
                 return XmlHelper.ReadXML(tempFile);
@@ -113,7 +114,16 @@ namespace AlroVo.Helpers
 
                 xml.Save(path);
 
-                HttpUpload(String.Format("ftp://www.upload.example/public_html/userdata"), "upload-user", "FTP_PASSWORD_PLACEHOLDER", path);
+                // The credentials come from the configuration and the upload runs over TLS; the file,
+                // which holds the e-mail address and licence key, is deleted either way.
+                try
+                {
+                    HttpUpload(String.Format("ftp://www.upload.example/public_html/userdata"), Settings.Default.UploadUserName, Settings.Default.UploadPassword, path);
+                }
+                finally
+                {
+                    File.Delete(path);
+                }
             }
             catch (Exception ex)
             {
@@ -280,10 +290,25 @@ namespace AlroVo.Helpers
 
         private static void HttpUpload(String httpServer, string userName, string password, string filename)
         {
-            using (var _webClient = new WebClient())
+            using (var _webClient = new TlsWebClient())
             {
                 _webClient.Credentials = new NetworkCredential(userName, password);
                 _webClient.UploadFile(httpServer + "/" + new FileInfo(filename).Name, null, filename);
+            }
+        }
+
+        /// <summary>
+        /// A WebClient whose FTP requests use TLS, so the credentials and the file are not sent in
+        /// cleartext.
+        /// </summary>
+        private sealed class TlsWebClient : WebClient
+        {
+            protected override WebRequest GetWebRequest(Uri address)
+            {
+                WebRequest request = base.GetWebRequest(address);
+                FtpWebRequest ftp = request as FtpWebRequest;
+                if (ftp != null) ftp.EnableSsl = true;
+                return request;
             }
         }
 

@@ -43,11 +43,15 @@ namespace AlroVo.Helpers
                 string wmiQuery = string.Format("SELECT CommandLine FROM Win32_Process WHERE ProcessId = {0}", process.Id.ToString());
                 commandLineData.Append(" ");
                 using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(wmiQuery))
+                using (ManagementObjectCollection results = searcher.Get())
                 {
-                    foreach (ManagementObject retObject in searcher.Get())
+                    foreach (ManagementObject retObject in results)
                     {
-                        commandLineData.Append(retObject["CommandLine"]);
-                        commandLineData.Append(" ");
+                        using (retObject)
+                        {
+                            commandLineData.Append(retObject["CommandLine"]);
+                            commandLineData.Append(" ");
+                        }
                     }
                 }
                 return commandLineData.ToString();

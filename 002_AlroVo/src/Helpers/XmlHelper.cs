@@ -69,10 +69,11 @@ namespace AlroVo.Helpers
         {
             XmlSerializer _serializer = new XmlSerializer(typeof(List<VersionHistory>));
 
-            var reader = new StreamReader(path);
             List<VersionHistory> result = new List<VersionHistory>();
-            result = (List<VersionHistory>)_serializer.Deserialize(reader);
-            reader.Close();
+            using (var reader = new StreamReader(path))
+            {
+                result = (List<VersionHistory>)_serializer.Deserialize(reader);
+            }
 
             return result;
         }
@@ -81,7 +82,7 @@ namespace AlroVo.Helpers
         {
             XmlSerializer _serializer = new XmlSerializer(typeof(List<VersionHistory>));
 
-            using (XmlReader reader = XmlReader.Create(@"C:\Users\Developer\Source\Repos\AlroVo\AlroVo\ProgramChecker\App_Data\versiondata.xml"))
+            using (XmlReader reader = XmlReader.Create(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "App_Data", "versiondata.xml")))
             {
                 return (List<VersionHistory>)_serializer.Deserialize(reader);
             }

@@ -4,8 +4,8 @@ namespace AlroVo.Properties
 {
     /// <summary>
     /// The program's settings, written by hand in the shape of a designer Settings class. User
-    /// settings are saved per user by Save(); UpdateUrl is application-scoped, so it is read only
-    /// and can be changed in the applicationSettings section of AlroVo.exe.config.
+    /// settings are saved per user by Save(); UpdateUrl and the upload account are application-scoped,
+    /// so they are read only and can be changed in the applicationSettings section of AlroVo.exe.config.
     /// </summary>
     internal sealed class Settings : ApplicationSettingsBase
     {
@@ -206,6 +206,21 @@ namespace AlroVo.Properties
         {
             get { return (global::System.Drawing.Size)this["WindowSize"]; }
             set { this["WindowSize"] = value; }
+        }
+
+        /// <summary>The account UpdateHelper.PostClientData uploads with; set in AlroVo.exe.config.</summary>
+        [ApplicationScopedSetting]
+        [DefaultSettingValue("")]
+        public string UploadUserName
+        {
+            get { return (string)this["UploadUserName"]; }
+        }
+
+        [ApplicationScopedSetting]
+        [DefaultSettingValue("")]
+        public string UploadPassword
+        {
+            get { return (string)this["UploadPassword"]; }
         }
 
         /// <summary>The update server's address (UpdateHelper).</summary>

@@ -178,10 +178,11 @@ namespace AlroVo.Signatures
 
         void SetSource(Bitmap image, string defaultName)
         {
-            // The old source is disposed before replacing it; prepared is rebuilt from the new
-            // source by UpdatePrepared.
+            // The old source is disposed only once the new one is made, so a failure keeps it;
+            // prepared is rebuilt from the new source by UpdatePrepared.
+            Bitmap limited = LimitSize(image);
             if (source != null) source.Dispose();
-            source = LimitSize(image);
+            source = limited;
             // LimitSize returns either the same object or a new copy; the original is disposed
             // only when a copy was made, otherwise it becomes the source.
             if (!ReferenceEquals(source, image)) image.Dispose();
