@@ -94,6 +94,8 @@ namespace AlroVo.Tests
 
                 Assert.True(viewer.IsDocumentOpened);
                 Assert.Equal("Unsaved note", viewer.GetDocumentFacade().Pages[1].Annotations.Single().Contents);
+                // The copy given back to the viewer is kept by the program; the test removes it.
+                File.Delete(viewer.DocumentFilePath);
             }
             finally
             {
