@@ -15,7 +15,7 @@ namespace AlroVo.Helpers
 {
     class UpdateHelper
     {
-        private static string UPDATE_URL { get { return Settings.Default.UpdateUrl; } }
+        private static string UpdateUrl { get { return Settings.Default.UpdateUrl; } }
 
         internal sealed class UpdateCheckData
         {
@@ -82,13 +82,13 @@ namespace AlroVo.Helpers
             var result = PostUserData(Action.Update, silent);
             if (string.IsNullOrEmpty(result)) return null;
 
-            var deserializeObject = JsonConvert.DeserializeObject<Dictionary<string, string>>(result);
-            if (deserializeObject == null || !deserializeObject.ContainsKey("version")) return null;
+            var values = JsonConvert.DeserializeObject<Dictionary<string, string>>(result);
+            if (values == null || !values.ContainsKey("version")) return null;
 
             return new UpdateCheckData
             {
-                LatestVersion = deserializeObject["version"],
-                VersionInfoUrl = deserializeObject.ContainsKey("versioninfo") ? deserializeObject["versioninfo"] : ""
+                LatestVersion = values["version"],
+                VersionInfoUrl = values.ContainsKey("versioninfo") ? values["versioninfo"] : ""
             };
         }
 
@@ -118,7 +118,7 @@ namespace AlroVo.Helpers
                 // which holds the e-mail address and licence key, is deleted either way.
                 try
                 {
-                    HttpUpload(String.Format("ftp://www.upload.example/public_html/userdata"), Settings.Default.UploadUserName, Settings.Default.UploadPassword, path);
+                    FtpsUpload("ftp://www.upload.example/public_html/userdata", Settings.Default.UploadUserName, Settings.Default.UploadPassword, path);
                 }
                 finally
                 {
@@ -133,9 +133,9 @@ namespace AlroVo.Helpers
 
         private static string GetUserData(Action action)
         {
-            List<int> ints = ProgramHelper.CurrentVersion().Split('.').Select(int.Parse).ToList();
-            var currentVersion = new Models.Version { Major = ints[0], Minor = ints[1] };
-            var currentRevision = new Revision { Major = ints[2], Minor = ints[3] };
+            List<int> versionParts = ProgramHelper.CurrentVersion().Split('.').Select(int.Parse).ToList();
+            var currentVersion = new Models.Version { Major = versionParts[0], Minor = versionParts[1] };
+            var currentRevision = new Revision { Major = versionParts[2], Minor = versionParts[3] };
 
             if (action == Action.Feedback)
             {
@@ -198,7 +198,7 @@ namespace AlroVo.Helpers
             {
                 string userData = EncodeTo64(GetUserData(action));
 
-                var client = new RestClient(String.Format("{0}?productid=stu&action={1}", UPDATE_URL, action));
+                var client = new RestClient(String.Format("{0}?productid=stu&action={1}", UpdateUrl, action));
                 var request = new RestRequest("", Method.Post);
                 request.AddParameter("version", userData);
                 var response = client.Execute(request);
@@ -281,19 +281,19 @@ namespace AlroVo.Helpers
 
         private static void FtpUpload(string ftpServer, string userName, string password, string filename)
         {
-            using (var _webClient = new WebClient())
+            using (var webClient = new WebClient())
             {
-                _webClient.Credentials = new NetworkCredential(userName, password);
-                _webClient.UploadFile(ftpServer + "/" + new FileInfo(filename).Name, "STOR", filename);
+                webClient.Credentials = new NetworkCredential(userName, password);
+                webClient.UploadFile(ftpServer + "/" + new FileInfo(filename).Name, "STOR", filename);
             }
         }
 
-        private static void HttpUpload(String httpServer, string userName, string password, string filename)
+        private static void FtpsUpload(String ftpServer, string userName, string password, string filename)
         {
-            using (var _webClient = new TlsWebClient())
+            using (var webClient = new TlsWebClient())
             {
-                _webClient.Credentials = new NetworkCredential(userName, password);
-                _webClient.UploadFile(httpServer + "/" + new FileInfo(filename).Name, null, filename);
+                webClient.Credentials = new NetworkCredential(userName, password);
+                webClient.UploadFile(ftpServer + "/" + new FileInfo(filename).Name, null, filename);
             }
         }
 
@@ -321,9 +321,9 @@ namespace AlroVo.Helpers
         {
             if (string.IsNullOrEmpty(version)) return null;
 
-            List<int> ints1 = version.Split('.').Select(int.Parse).ToList();
-            var currentVersion = new Models.Version { Major = ints1[0], Minor = ints1[1] };
-            var currentRevision = new Revision { Major = ints1[2], Minor = ints1[3] };
+            List<int> versionParts = version.Split('.').Select(int.Parse).ToList();
+            var currentVersion = new Models.Version { Major = versionParts[0], Minor = versionParts[1] };
+            var currentRevision = new Revision { Major = versionParts[2], Minor = versionParts[3] };
 
             var programVersions = updateCheckData == null ? GetProgramVersions() : GetProgramVersions(updateCheckData);
             if (programVersions != null && programVersions.Count > 0)
@@ -336,13 +336,13 @@ namespace AlroVo.Helpers
 
         internal static bool IsNewerVersion(string downloadVersion)
         {
-            List<int> ints = downloadVersion.Split('.').Select(int.Parse).ToList();
-            var downVersion = new Models.Version { Major = ints[0], Minor = ints[1] };
-            var downRevision = new Revision { Major = ints[2], Minor = ints[3] };
+            List<int> downloadParts = downloadVersion.Split('.').Select(int.Parse).ToList();
+            var downVersion = new Models.Version { Major = downloadParts[0], Minor = downloadParts[1] };
+            var downRevision = new Revision { Major = downloadParts[2], Minor = downloadParts[3] };
 
-            List<int> ints1 = Assembly.GetExecutingAssembly().GetName().Version.ToString().Split('.').Select(int.Parse).ToList();
-            var currentVersion = new Models.Version { Major = ints1[0], Minor = ints1[1] };
-            var currentRevision = new Revision { Major = ints1[2], Minor = ints1[3] };
+            List<int> currentParts = Assembly.GetExecutingAssembly().GetName().Version.ToString().Split('.').Select(int.Parse).ToList();
+            var currentVersion = new Models.Version { Major = currentParts[0], Minor = currentParts[1] };
+            var currentRevision = new Revision { Major = currentParts[2], Minor = currentParts[3] };
 
             return (downVersion.Major > currentVersion.Major || (downVersion.Major == currentVersion.Major && (downVersion.Minor > currentVersion.Minor || (downVersion.Major == currentVersion.Major && downVersion.Minor == currentVersion.Minor && (downRevision.Major > currentRevision.Major || (downVersion.Major == currentVersion.Major && downVersion.Minor == currentVersion.Minor && downRevision.Major == currentRevision.Major && downRevision.Minor > currentRevision.Minor))))));
         }

@@ -43,15 +43,14 @@ namespace AlroVo.Helpers
                 throw new System.ArgumentException("xml");
             }
 
-            XmlSerializer _serializer = new XmlSerializer(typeof(T));
-            XmlReaderSettings _settings = xmlReaderSettings ?? new XmlReaderSettings();
+            XmlSerializer serializer = new XmlSerializer(typeof(T));
+            XmlReaderSettings settings = xmlReaderSettings ?? new XmlReaderSettings();
 
             using (var textReader = new StringReader(xml))
             {
-                using (var xmlReader = XmlReader.Create(textReader, _settings))
+                using (var xmlReader = XmlReader.Create(textReader, settings))
                 {
-                    var result = _serializer.Deserialize(xmlReader);
-                    return (T)result;
+                    return (T)serializer.Deserialize(xmlReader);
                 }
             }
         }
@@ -67,24 +66,21 @@ namespace AlroVo.Helpers
 
         public static List<VersionHistory> ReadXML(String path)
         {
-            XmlSerializer _serializer = new XmlSerializer(typeof(List<VersionHistory>));
+            XmlSerializer serializer = new XmlSerializer(typeof(List<VersionHistory>));
 
-            List<VersionHistory> result = new List<VersionHistory>();
             using (var reader = new StreamReader(path))
             {
-                result = (List<VersionHistory>)_serializer.Deserialize(reader);
+                return (List<VersionHistory>)serializer.Deserialize(reader);
             }
-
-            return result;
         }
 
         public static List<VersionHistory> Deserialize()
         {
-            XmlSerializer _serializer = new XmlSerializer(typeof(List<VersionHistory>));
+            XmlSerializer serializer = new XmlSerializer(typeof(List<VersionHistory>));
 
             using (XmlReader reader = XmlReader.Create(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "App_Data", "versiondata.xml")))
             {
-                return (List<VersionHistory>)_serializer.Deserialize(reader);
+                return (List<VersionHistory>)serializer.Deserialize(reader);
             }
         }
     }
