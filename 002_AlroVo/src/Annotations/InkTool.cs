@@ -467,9 +467,9 @@ namespace AlroVo.Annotations
         {
             // Read into a local because RemoveHook can clear the field between the check and the
             // call.
-            Control i = invoker;
-            if (i != null && !i.IsDisposed && i.IsHandleCreated)
-                i.BeginInvoke(action);
+            Control target = invoker;
+            if (target != null && !target.IsDisposed && target.IsHandleCreated)
+                target.BeginInvoke(action);
         }
 
         void RemoveHook()

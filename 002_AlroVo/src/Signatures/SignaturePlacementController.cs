@@ -339,9 +339,9 @@ namespace AlroVo.Signatures
 
         void Defer(Action action)
         {
-            Control i = invoker;
-            if (i != null && !i.IsDisposed && i.IsHandleCreated)
-                i.BeginInvoke(action);
+            Control target = invoker;
+            if (target != null && !target.IsDisposed && target.IsHandleCreated)
+                target.BeginInvoke(action);
         }
 
         void RemoveHook()

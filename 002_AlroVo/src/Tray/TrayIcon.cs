@@ -11,34 +11,34 @@ namespace AlroVo.Tray
     /// </summary>
     class TrayIcon : IDisposable
     {
-        private readonly NotifyIcon ni;
+        private readonly NotifyIcon notifyIcon;
         public TrayIcon()
         {
-            ni = new NotifyIcon();
-            ni.MouseClick += ni_MouseClick;
-            ni.Icon = Resources.pdf32ico;
-            ni.Text = "AlroVo Studio";
+            notifyIcon = new NotifyIcon();
+            notifyIcon.MouseClick += NotifyIcon_MouseClick;
+            notifyIcon.Icon = Resources.pdf32ico;
+            notifyIcon.Text = "AlroVo Studio";
             // The menu is built once here, so its captions keep the language that was active when
             // this tray icon was created.
-            ni.ContextMenuStrip = new ContextMenus().Create();
+            notifyIcon.ContextMenuStrip = new ContextMenus().Create();
         }
 
         public void Display()
         {
-            ni.Visible = true;
+            notifyIcon.Visible = true;
         }
 
         public void Hide()
         {
-            ni.Visible = false;
+            notifyIcon.Visible = false;
         }
 
         public void Dispose()
         {
-            ni.Dispose();
+            notifyIcon.Dispose();
         }
 
-        private void ni_MouseClick(object sender, MouseEventArgs e)
+        private void NotifyIcon_MouseClick(object sender, MouseEventArgs e)
         {
             // Only a left click restores the window; a right click is left to the context menu.
             if (e.Button == MouseButtons.Left)
