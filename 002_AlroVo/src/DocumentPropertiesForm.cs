@@ -383,7 +383,7 @@ namespace AlroVo
 			fontsTreeView.Indent = fontsTreeView.Font.Height * 2;
 
 			fontsTreeView.Nodes.Clear();
-			AddPlainNode(AlroVo.Helpers.LocalizationHelper.TranslateText("Reading fonts..."));
+			AddPlainNode(LocalizationHelper.TranslateText("Reading fonts..."));
 
 			string file = DocumentProperties.FilePath;
 
@@ -604,7 +604,7 @@ namespace AlroVo
 		private LinkLabel locationValueLabel;
 		private TextBox txtFileValue;
 		private TextBox txtTitleValue;
-		private Label label1;
+		private Label keywordsLabel;
 		private TextBox txtKeywordValue;
 		private TextBox txtAuthorValue;
 		private TextBox txtSubjectValue;
@@ -706,7 +706,7 @@ namespace AlroVo
 			locationValueLabel = new LinkLabel();
 			txtFileValue = new TextBox();
 			txtTitleValue = new TextBox();
-			label1 = new Label();
+			keywordsLabel = new Label();
 			txtKeywordValue = new TextBox();
 			txtAuthorValue = new TextBox();
 			txtSubjectValue = new TextBox();
@@ -792,7 +792,7 @@ namespace AlroVo
 			txtFileValue.TabStop = false;
 			SetUpTextBox(txtTitleValue, "txtTitleValue", 73, 4);
 
-			SetUpLabel(label1, "label1", "Keywords:", new Point(65, 154), new Size(56, 13), 9);
+			SetUpLabel(keywordsLabel, "keywordsLabel", "Keywords:", new Point(65, 154), new Size(56, 13), 9);
 
 			txtKeywordValue.Multiline = true;
 			SetUpTextBox(txtKeywordValue, "txtKeywordValue", 151, 10);
@@ -819,7 +819,7 @@ namespace AlroVo
 			tabGeneral.Controls.AddRange(new Control[]
 			{
 				txtProducerValue, txtApplicationValue, modifiedValuePicker, createdValuePicker,
-				txtSubjectValue, txtAuthorValue, txtKeywordValue, label1, txtTitleValue, txtFileValue,
+				txtSubjectValue, txtAuthorValue, txtKeywordValue, keywordsLabel, txtTitleValue, txtFileValue,
 				locationValueLabel, pageSizeValueLabel, pageSizeLabel, numberOfPagesValueLabel,
 				numberOfPagesLabel, fileSizeValueLabel, fileSizeLabel, locationLabel, standardCombo,
 				standardLabel, versionCombo, versionLabel, producerLabel, advancedHeadlineLabel,

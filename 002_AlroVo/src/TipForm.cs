@@ -55,11 +55,11 @@ namespace AlroVo
                 // Resource names that are not numbers are skipped.
                 if (resourceEntry.Key.ToString().IsNumeric())
                 {
-                    var tempValue = Convert.ToInt16(resourceEntry.Key.ToString());
-                    if (tempValue < lower)
-                        lower = tempValue;
-                    if (tempValue > upper)
-                        upper = tempValue;
+                    var tipNumber = Convert.ToInt16(resourceEntry.Key.ToString());
+                    if (tipNumber < lower)
+                        lower = tipNumber;
+                    if (tipNumber > upper)
+                        upper = tipNumber;
                 }
             }
 
@@ -147,8 +147,8 @@ namespace AlroVo
             this.showTipCheckbox = new CheckBox();
             this.containerPanel = new Panel();
             this.tipText = new Label();
-            this.panel1 = new Panel();
-            this.label1 = new Label();
+            this.headingRulePanel = new Panel();
+            this.headingLabel = new Label();
             this.leftPanel = new Panel();
             this.tipLogo = new PictureBox();
             this.containerPanel.SuspendLayout();
@@ -200,8 +200,8 @@ namespace AlroVo
             this.containerPanel.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
             this.containerPanel.BorderStyle = BorderStyle.Fixed3D;
             this.containerPanel.Controls.Add(this.tipText);
-            this.containerPanel.Controls.Add(this.panel1);
-            this.containerPanel.Controls.Add(this.label1);
+            this.containerPanel.Controls.Add(this.headingRulePanel);
+            this.containerPanel.Controls.Add(this.headingLabel);
             this.containerPanel.Controls.Add(this.leftPanel);
             this.containerPanel.Location = new Point(12, 12);
             this.containerPanel.Margin = new Padding(2, 3, 2, 3);
@@ -219,24 +219,24 @@ namespace AlroVo
             this.tipText.TabIndex = 3;
             this.tipText.Text = "Tip text...";
             // 
-            // panel1
+            // headingRulePanel
             // 
-            this.panel1.BackColor = Color.SteelBlue;
-            this.panel1.Location = new Point(122, 39);
-            this.panel1.Name = "panel1";
-            this.panel1.Size = new Size(413, 8);
-            this.panel1.TabIndex = 2;
+            this.headingRulePanel.BackColor = Color.SteelBlue;
+            this.headingRulePanel.Location = new Point(122, 39);
+            this.headingRulePanel.Name = "headingRulePanel";
+            this.headingRulePanel.Size = new Size(413, 8);
+            this.headingRulePanel.TabIndex = 2;
             // 
-            // label1
+            // headingLabel
             // 
-            this.label1.AutoSize = true;
-            this.label1.Font = new Font("Microsoft Sans Serif", 20F, FontStyle.Regular, GraphicsUnit.Point, 0);
-            this.label1.Location = new Point(121, 4);
-            this.label1.Margin = new Padding(2, 0, 2, 0);
-            this.label1.Name = "label1";
-            this.label1.Size = new Size(201, 31);
-            this.label1.TabIndex = 1;
-            this.label1.Text = "Did you know...";
+            this.headingLabel.AutoSize = true;
+            this.headingLabel.Font = new Font("Microsoft Sans Serif", 20F, FontStyle.Regular, GraphicsUnit.Point, 0);
+            this.headingLabel.Location = new Point(121, 4);
+            this.headingLabel.Margin = new Padding(2, 0, 2, 0);
+            this.headingLabel.Name = "headingLabel";
+            this.headingLabel.Size = new Size(201, 31);
+            this.headingLabel.TabIndex = 1;
+            this.headingLabel.Text = "Did you know...";
             // 
             // leftPanel
             // 
@@ -294,8 +294,8 @@ namespace AlroVo
         private Panel containerPanel;
         private Panel leftPanel;
         private Label tipText;
-        private Panel panel1;
-        private Label label1;
+        private Panel headingRulePanel;
+        private Label headingLabel;
         private PictureBox tipLogo;
     }
 
