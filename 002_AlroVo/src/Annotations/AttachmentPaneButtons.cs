@@ -139,12 +139,12 @@ namespace AlroVo.Annotations
 
                     // The caveat for the standard is shown only when at least one file was
                     // attached.
-                    var save = added > 0
+                    var caveat = added > 0
                         ? PdfAttachmentHelper.CaveatFor(standard)
                         : null;
-                    if (save != null)
+                    if (caveat != null)
                     {
-                        XtraMessageBox.Show(viewer.FindForm(), save,
+                        XtraMessageBox.Show(viewer.FindForm(), caveat,
                             LocalizationHelper.TranslateText("Attach file"),
                             MessageBoxButtons.OK, MessageBoxIcon.Information);
                     }
@@ -498,12 +498,12 @@ namespace AlroVo.Annotations
                 // own properties.
                 if (value != null && value.GetType().Name == "PdfFileAttachmentListItem")
                 {
-                    foreach (var field in value.GetType().GetProperties(Any))
+                    foreach (var innerProperty in value.GetType().GetProperties(Any))
                     {
                         object held = null;
                         try
                         {
-                            held = field.GetValue(value, null);
+                            held = innerProperty.GetValue(value, null);
                         }
                         catch
                         {

@@ -183,7 +183,7 @@ namespace AlroVo.Annotations {
         internal TextStyle ReadStyle() {
             return new TextStyle {
                 FontName = string.IsNullOrWhiteSpace(fontEdit.Text) ? "Arial" : fontEdit.Text,
-                FontSize = (float)(decimal)sizeEdit.Value,
+                FontSize = (float)sizeEdit.Value,
                 Bold = boldButton.Checked,
                 Italic = italicButton.Checked,
                 Color = Color.FromArgb(255, colorEdit.Color),

@@ -95,14 +95,12 @@ namespace AlroVo.Signatures
             nameEdit.Properties.MaxLength = 80;
             layout.Controls.Add(nameEdit, 1, 4);
 
-            // The limit of five is written out here and again in the caption below; both must
-            // change together.
-            bool limitReached = SignatureStore.Count >= 5;
+            bool limitReached = SignatureStore.Count >= SignatureStore.MaxSignatures;
             // always visible; when five are kept already it says why and stays off, so it's discoverable that
             // the maximum exists (dim rather than hidden, so the option doesn't seem to appear and disappear)
             saveCheck = new CheckEdit
             {
-                Text = limitReached ? LocalizationHelper.TranslateFormat("Save for future use (maximum of {0} reached)", 5) : LocalizationHelper.TranslateText("Save for future use"),
+                Text = limitReached ? LocalizationHelper.TranslateFormat("Save for future use (maximum of {0} reached)", SignatureStore.MaxSignatures) : LocalizationHelper.TranslateText("Save for future use"),
                 Checked = !limitReached,
                 Enabled = !limitReached,
                 Width = 440,
