@@ -141,10 +141,7 @@ namespace AlroVo.Helpers
 
             try
             {
-                // The header colours are computed here but not assigned. Only the page client area
-                // is coloured.
-                Color headerBg = GetTabHeaderBackColor();
-                Color activeHeaderBg = GetTabHeaderActiveBackColor();
+                // Only the page client area is coloured.
                 Color textColor = GetThemeForeColor();
 
                 tabControl.AppearancePage.PageClient.BackColor = GetThemeBackColor();
@@ -272,40 +269,6 @@ namespace AlroVo.Helpers
             catch
             {
                 return SystemColors.Control;
-            }
-        }
-
-        private static Color GetTabHeaderBackColor()
-        {
-            try
-            {
-                if (!_hasLastEffectiveMode)
-                {
-                    return SystemColors.Control;
-                }
-
-                return _lastEffectiveMode == AppThemeMode.Dark ? Color.FromArgb(63, 63, 70) : SystemColors.ControlLight;
-            }
-            catch
-            {
-                return SystemColors.Control;
-            }
-        }
-
-        private static Color GetTabHeaderActiveBackColor()
-        {
-            try
-            {
-                if (!_hasLastEffectiveMode)
-                {
-                    return SystemColors.ControlLightLight;
-                }
-
-                return _lastEffectiveMode == AppThemeMode.Dark ? Color.FromArgb(45, 45, 48) : SystemColors.ControlLightLight;
-            }
-            catch
-            {
-                return SystemColors.ControlLightLight;
             }
         }
 

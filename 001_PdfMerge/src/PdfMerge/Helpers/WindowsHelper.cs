@@ -14,9 +14,9 @@ namespace PdfMerge.Helpers
         {
             foreach (Screen sc in Screen.AllScreens)
             {
-                var form = new System.Drawing.Point(left, top);
+                var point = new System.Drawing.Point(left, top);
 
-                if (sc.WorkingArea.Contains(form))
+                if (sc.WorkingArea.Contains(point))
                 {
                     return true;
                 }
