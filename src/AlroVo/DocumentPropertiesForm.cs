@@ -849,9 +849,9 @@ namespace AlroVo
 
 			fontsTreeView.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
 			fontsTreeView.HideSelection = false;
-			fontsTreeView.ImageIndex = 0;
+			fontsTreeView.ImageIndex = BlankIcon;
 			fontsTreeView.ImageList = fontImages;
-			fontsTreeView.SelectedImageIndex = 0;
+			fontsTreeView.SelectedImageIndex = BlankIcon;
 			fontsTreeView.Location = new Point(18, 52);
 			fontsTreeView.Name = "fontsTreeView";
 			fontsTreeView.ShowRootLines = false;
