@@ -670,7 +670,7 @@ namespace AlroVo.Annotations
     {
       // During a drag the live frame is hit-tested, so handles follow the pointer rather than the
       // stored rectangle.
-      RectangleF? rect = drag != DragKind.None ? (RectangleF?)dragRect : SelectedSurfaceRect();
+      RectangleF? rect = drag != DragKind.None ? dragRect : SelectedSurfaceRect();
 
       if (rect == null)
         return DragKind.None;
@@ -816,7 +816,7 @@ namespace AlroVo.Annotations
 
       // Painting uses the same rectangle source as hit testing, so the drawn frame and the
       // grabbable frame agree.
-      RectangleF? rect = drag != DragKind.None ? (RectangleF?)dragRect : SelectedSurfaceRect();
+      RectangleF? rect = drag != DragKind.None ? dragRect : SelectedSurfaceRect();
 
       if (rect == null)
         return;

@@ -275,8 +275,7 @@ namespace AlroVo.Helpers
         public static string EncodeTo64(string toEncode)
         {
             byte[] toEncodeAsBytes = System.Text.Encoding.UTF8.GetBytes(toEncode);
-            string returnValue = Convert.ToBase64String(toEncodeAsBytes);
-            return returnValue;
+            return Convert.ToBase64String(toEncodeAsBytes);
         }
 
         private static void FtpUpload(string ftpServer, string userName, string password, string filename)

@@ -360,10 +360,9 @@ namespace PdfMerge.Helpers
                     "AppsUseLightTheme",
                     1);
 
-                if (value is int)
+                if (value is int intValue)
                 {
-                    int iv = (int)value;
-                    return iv != 0;
+                    return intValue != 0;
                 }
             }
             catch { }
