@@ -15,8 +15,6 @@ namespace AlroVo.Helpers
 {
     class UpdateHelper
     {
-        private static string UpdateUrl { get { return Settings.Default.UpdateUrl; } }
-
         internal sealed class UpdateCheckData
         {
             public string LatestVersion { get; set; }
@@ -198,7 +196,7 @@ namespace AlroVo.Helpers
             {
                 string userData = EncodeTo64(GetUserData(action));
 
-                var client = new RestClient(String.Format("{0}?productid=stu&action={1}", UpdateUrl, action));
+                var client = new RestClient(String.Format("{0}?productid=stu&action={1}", Settings.Default.UpdateUrl, action));
                 var request = new RestRequest("", Method.Post);
                 request.AddParameter("version", userData);
                 var response = client.Execute(request);

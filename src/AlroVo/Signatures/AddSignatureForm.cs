@@ -96,7 +96,7 @@ namespace AlroVo.Signatures
             layout.Controls.Add(nameEdit, 1, 4);
 
             bool limitReached = SignatureStore.Count >= SignatureStore.MaxSignatures;
-            // always visible; when five are kept already it says why and stays off, so it's discoverable that
+            // always visible; when the maximum is kept already it says why and stays off, so it's discoverable that
             // the maximum exists (dim rather than hidden, so the option doesn't seem to appear and disappear)
             saveCheck = new CheckEdit
             {
